@@ -1,0 +1,130 @@
+using Xamarin.Forms.Platform.Android;
+using AndroidEntry = Android.Widget.EditText;
+using AView = Android.Views.View;
+using Android.Widget;
+using Android.Views;
+using System;
+using Java.Lang;
+using Android.Graphics;
+using Android.Runtime;
+using Android.Text;
+using Android.Util;
+
+namespace GalvaTia.Droid
+{
+    public class ClearEntryEffect : PlatformEffect
+    {
+        bool _attached = false;
+
+        public static void Initialize() { }
+
+        public ClearEntryEffect()
+        {
+
+        }
+
+        protected override void OnAttached()
+        {
+            ConfigureControl();
+        }
+
+        protected override void OnDetached()
+        {
+            
+        }
+
+        void ConfigureControl()
+        {
+            var editText = (AndroidEntry)Control;
+            ((TextView)editText).AddTextChangedListener(new OnTextChangedListener(editText));
+            ((AView)editText).FocusChange += new EventHandler<AView.FocusChangeEventArgs>(EditText_FocusChange);
+        }
+
+        void EditText_FocusChange(object sender, AView.FocusChangeEventArgs e)
+        {
+            AndroidEntry entry = (AndroidEntry)sender;
+
+            if (!e.HasFocus)
+            {
+                entry.SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, 0, 0);
+            }
+            else
+            {
+                if (((TextView)entry).Text.Length > 0)
+                {
+                    entry.SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, Resource.Drawable.ic_delete_gray_18dp, 0);
+                    ((AView)entry).SetOnTouchListener(new OnDrawableTouchListener());
+                }
+            }
+        }
+    }
+
+    public class OnTextChangedListener : Java.Lang.Object, ITextWatcher
+    {
+        AndroidEntry _editText;
+
+        public OnTextChangedListener(AndroidEntry editText)  
+        {
+            _editText = editText;
+
+            if (((TextView)editText).Text.Length > 0 && ((AView)editText).HasFocus)
+            {
+                ((TextView)editText).SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, Resource.Drawable.ic_delete_gray_18dp, 0);
+            }
+        }
+
+        public void AfterTextChanged(IEditable s)
+        {
+            
+        }
+
+        public void BeforeTextChanged(ICharSequence s, int start, int count, int after)
+        {
+            
+        }
+
+        public void OnTextChanged(ICharSequence s, int start, int before, int count)
+        {
+            if ((start + count) == 0)
+            {
+                ((TextView)_editText).SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, 0, 0);
+                return;
+            }
+
+            ((TextView)_editText).SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, Resource.Drawable.ic_delete_gray_18dp, 0);
+            ((AView)_editText).SetOnTouchListener(new OnDrawableTouchListener());
+        }
+    }
+
+    public class OnDrawableTouchListener : Java.Lang.Object, AView.IOnTouchListener
+    {
+        public bool OnTouch(AView v, MotionEvent e)
+        {
+            if (v is AndroidEntry && e.Action == MotionEventActions.Up)
+            {
+                AndroidEntry editText = (AndroidEntry)v;
+                if (!string.IsNullOrEmpty(editText.Text))
+                    editText.SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, Resource.Drawable.ic_delete_gray_18dp, 0);
+
+                if (editText.Text.Length > 0 && editText.GetCompoundDrawables()[2] != null)
+                {
+                    int xTouchCoordinates = ((View)editText).Right - editText.GetCompoundDrawables()[2].Bounds.Width();
+                    int right = ((View)editText).Right;
+                    int top = ((View)editText).Top;
+                    int bottom = ((View)editText).Bottom;
+                    float x = ((View)editText).GetX();
+                    float y = ((View)editText).GetY();
+                    float xt = e.GetX();
+                    float yt = e.GetY();
+
+                    if (e.GetX() >= xTouchCoordinates)
+                    {
+                        editText.Text = string.Empty;
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+    }
+}

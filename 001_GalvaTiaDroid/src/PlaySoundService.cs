@@ -1,0 +1,59 @@
+using System;
+using Android.App;
+using Android.Content;
+using Android.Media;
+using Android.Widget;
+
+namespace GalvaTia.Droid
+{
+    public class PlaySoundService : IPlaySoundService
+    {
+        /// <summary>
+        /// Set by Init from MainActivity.OnCreate with the application context. The ringtone
+        /// methods need Init first.
+        /// </summary>
+        private static Context Ctx;
+        public static void Init(Context ctx)
+        {
+            Ctx = ctx;
+        }
+
+        public void PlaySuccess()
+        {
+            try
+            {
+
+                // Create returns null when the resource cannot be prepared, hence the check.
+                var mp = MediaPlayer.Create(Android.App.Application.Context, Resource.Raw.BIP);
+                if (mp != null)
+                {
+                    mp.Start();
+                }
+            }
+            catch (Exception ex)
+            {
+                App.TrackError(ex, "PlaySuccess");
+            }
+        }
+        public void PlaySuccess2()
+        {
+            var sCode = RingtoneManager.GetDefaultUri(RingtoneType.Ringtone);
+            Ringtone notification = RingtoneManager.GetRingtone(Ctx, sCode);
+            notification.Play();
+        }
+
+        public void PlayAlarm()
+        {
+            var sCode = RingtoneManager.GetDefaultUri(RingtoneType.Alarm);
+            var r = RingtoneManager.GetRingtone(Ctx, sCode);
+            r.Play();
+        }
+
+        public void PlayNotification()
+        {
+            var sCode = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
+            var r = RingtoneManager.GetRingtone(Ctx, sCode);
+            r.Play();
+        }
+    }
+}

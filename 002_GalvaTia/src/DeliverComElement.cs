@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+using GalvaTia.Controls;
+using System.Runtime.CompilerServices;
+
+namespace GalvaTia
+{
+    public class DeliverComElement : Models.PackingModel
+    {
+        public int Date;
+        public int Time;
+        public DeliverComElement() { }
+    }
+}

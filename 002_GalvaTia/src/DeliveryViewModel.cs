@@ -1,0 +1,12 @@
+namespace GalvaTia
+{
+    /// <summary>
+    /// Holds no state.
+    /// </summary>
+    public class DeliveryViewModel
+    {
+        public DeliveryViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GalvaTia
+{
+    /// <summary>
+    /// Loads the delivery list.
+    /// </summary>
+    public interface IDeliveryListInteractor
+    {
+        void GetDeliveryList();
+    }
+}

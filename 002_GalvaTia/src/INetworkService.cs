@@ -1,0 +1,15 @@
+using GalvaTia.Models;
+
+namespace GalvaTia
+{
+    /// <summary>
+    /// Device network details.
+    /// </summary>
+    public interface INetworkService
+    {
+        string GetIP();
+        string GetSSID();
+        string GetIPAddress();
+        DevWifiInfo GetWifiInfo();
+    }
+}

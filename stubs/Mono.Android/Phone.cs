@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace Android
 {
-    public static class Phone
+    public static partial class Phone
     {
         public const string DataDirVariable = "GALVATIA_PHONE_DIR";
         public const string MakerVariable = "GALVATIA_PHONE_MAKER";

@@ -449,7 +449,7 @@ namespace GalvaTia
                 // Element[0] is the round key and Element[1] the delivery code, so at least two
                 // entries are needed before either is read. A null outcome (blank barcode) or any
                 // error outcome ends the call silently.
-                if (parse != null && parse.Event == Outcome.EN_EVENT.COMPLETE && parse.Element != null && parse.Element.Length > 1)
+                if (parse != null && parse.Event == OutcomeEvents.success && parse.Element != null && parse.Element.Length > 1)
                 {
                     //se sono dentro la pagina, chiamo il metodo aggiorna
                     if (bDeliveryPage)
@@ -550,7 +550,7 @@ namespace GalvaTia
                 // Only an answer that arrived and says the token is not valid triggers re-login. A
                 // failed call or a null element counts as valid, so being offline or a server
                 // fault never logs the courier out.
-                if (response.Event == Outcome.EN_EVENT.COMPLETE && response.Element != null && !response.Element.Success)
+                if (response.Event == OutcomeEvents.success && response.Element != null && !response.Element.Success)
                 {
                     // The session is cleared only when the courier dismisses the login pop-up and
                     // the caller asked for logout. A successful re-login keeps the data but this

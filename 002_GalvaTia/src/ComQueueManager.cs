@@ -104,7 +104,7 @@ namespace GalvaTia
                     return;
                 }
                 var RespCheckToken = await RemoteDataManager.Instance.LoginDataService.CheckToken();
-                if (RespCheckToken.Event != EN_LOGIN_OUTCOME.SUCCEEDED)
+                if (RespCheckToken.Event != OutcomeEvents.success)
                 {
                     if (RespCheckToken.Element != null && !RespCheckToken.Element.Success)
                     {
@@ -123,7 +123,7 @@ namespace GalvaTia
                     var element = ComQueue.Peek();
 
                     var resp = await SendManager.SendPackingCon(element);
-                    if (resp.Event == EN_SEND_OUTCOME.SUCCEEDED)
+                    if (resp.Event == OutcomeEvents.success)
                     {
                         if (resp.Element == null)
                         {

@@ -1,5 +1,3 @@
-using GalvaTia.InputControls;
-using GalvaTia.Utils;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -350,7 +350,7 @@ namespace GalvaTia
 
         /// <summary>
         /// Recomputes the three totals at parcel level. A NOTDELIVERED delivery counts all its
-        /// parcels as not delivered. A DELIVERED delivery counts parcels left in NULL state as not
+        /// parcels as not delivered. A DELIVERED delivery counts parcels left in TODELIVER state as not
         /// delivered. A TODELIVER delivery counts only the parcels already marked delivered.
         /// </summary>
         public void RefreshTot()
@@ -389,7 +389,7 @@ namespace GalvaTia
                                 {
                                     switch (pkp.STATE)
                                     {
-                                        case EN_PACK_STATE.NULL:
+                                        case EN_PACK_STATE.TODELIVER:
                                             i3++;
                                             break;
                                         case EN_PACK_STATE.DELIVERED:
@@ -494,7 +494,7 @@ namespace GalvaTia
                     p.STATE = State;
                     switch (State)
                     {
-                        case EN_PACK_STATE.NULL:
+                        case EN_PACK_STATE.TODELIVER:
                             p.Reset();
                             break;
                         case EN_PACK_STATE.DELIVERED:
@@ -653,7 +653,7 @@ namespace GalvaTia
             {
                 delivery.STATE = State;
                 SaveBk();
-                if (delivery.STATE != EN_DELIVER_STATE.NULL)
+                if (delivery.STATE != EN_DELIVER_STATE.TODELIVER)
                 {
                     delivery.COMSTATE = EN_COM_STATE.TOSEND;
                     // Not awaited; the caller goes on while sending runs, and StartSending may

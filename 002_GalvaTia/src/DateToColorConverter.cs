@@ -1,6 +1,4 @@
-using GalvaTia.Controls;
 using Xamarin.Forms;
-using GalvaTia.InputControls;
 using System;
 using System.Globalization;
 

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using GalvaTia.Controls;
 using System.Runtime.CompilerServices;
 
 namespace GalvaTia

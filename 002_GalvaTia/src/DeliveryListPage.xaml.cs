@@ -3,8 +3,6 @@ using GalvaTia.ViewModels;
 using Xamarin.Forms;
 using Xamarin.CommunityToolkit.Extensions;
 using System.Windows.Input;
-using Message = GalvaTia.DriverDTOs.Message;
-using GalvaTia.Services;
 namespace GalvaTia
 {
     public partial class DeliveryListPage
@@ -24,7 +22,7 @@ namespace GalvaTia
 
             _viewBinder = new DeliveryListPageViewBinder(this, deliveryGroupKey);
             BindingContext = _viewBinder;
-            SetUseSafeArea(true);
+            PageExtensions.SetUseSafeArea(this, true);
             if (OldIdxFilter >= 0)
               {
                 // Deferred to the main thread so the index is set after the picker's ItemsSource
@@ -49,6 +47,7 @@ namespace GalvaTia
 
         public string TopBarTitle => "CONSEGNE CLIENTI";
         public bool GoHomeButtonVisible => true;
+        public bool PrinterSet => SessionManager.Instance.SelectedPrinterId.HasValue;
         protected override async void OnAppearing()
         {
             base.OnAppearing();

@@ -200,7 +200,7 @@ namespace GalvaTia
                         {
                                 // NA clears the problem; free text is kept only for code AL, other
                                 // codes store an empty text.
-                                if (ret.Causale != App.EN_DEL_WARCODE.NA)
+                                if (ret.Causale != App.EN_DEL_WARCODE.NONE)
                                 {
                                         Delivery.CodiceAnomalia = ret.Causale.ToString();
                                         Delivery.TestoAnomalia = (ret.Causale == App.EN_DEL_WARCODE.AL) ? ret.Note : "";

@@ -52,7 +52,7 @@ namespace GalvaTia
 
                 public async void OpenNotePage(string note)
                 {
-                        var page = new PopUpInfo("Note", note);
+                        var page = new PopUpInfo("Note", note, null);
                         await _view.CurrentPage.Navigation.PushPopupAsync(page, App.ANIMATE_NAV);
                 }
 

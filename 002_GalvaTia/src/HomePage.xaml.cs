@@ -96,7 +96,7 @@ namespace GalvaTia
             {
                 // The steps run in order and share one try: if the token check throws, GPS,
                 // sending and the version check are all skipped and the error is only tracked.
-                await App.CheckToken().ConfigureAwait(false);
+                await App.CheckToken(true).ConfigureAwait(false);
                 await App.CheckGps(false);
                 await DataManager.Instance.StartSending().ConfigureAwait(false);
                 var update = await GalvaTia.Helpers.AppDeviceInfo.IsUsingLatestImsVersion().ConfigureAwait(false);

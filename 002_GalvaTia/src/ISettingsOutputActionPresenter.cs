@@ -1,5 +1,3 @@
-using GalvaTia.Services;
-using GalvaTia.Services.UIServices;
 using System;
 using Xamarin.Forms;
 

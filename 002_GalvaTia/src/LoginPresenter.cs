@@ -1,6 +1,5 @@
 using System;
 using GalvaTia.Models;
-using GalvaTia.VIPER.Login;
 using Xamarin.Essentials;
 
 namespace GalvaTia

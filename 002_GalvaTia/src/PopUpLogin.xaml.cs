@@ -1,6 +1,5 @@
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
-using GalvaTia.API;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;

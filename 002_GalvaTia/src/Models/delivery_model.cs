@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using GalvaTia.Interfaces;
 using GalvaTia.ViewModels;
 using System.Collections.Generic;
 

@@ -5,8 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using GalvaTia.Implementations;
-using GalvaTia.Interfaces;
 using GalvaTia.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

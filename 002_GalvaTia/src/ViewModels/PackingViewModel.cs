@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using GalvaTia.Implementations;
-using GalvaTia.Interfaces;
 using GalvaTia.Models;
 using System;
 using System.Collections.Generic;

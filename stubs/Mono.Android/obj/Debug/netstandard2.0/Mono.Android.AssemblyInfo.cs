@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("Mono.Android")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+c941eae8f39cf1d781b7216dd39d1c596da72f43")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+71df77fbbc4fdd02ea699549aa9710463922069e")]
 [assembly: System.Reflection.AssemblyProductAttribute("Mono.Android")]
 [assembly: System.Reflection.AssemblyTitleAttribute("Mono.Android")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]

@@ -1,0 +1,9 @@
+namespace GalvaTia
+{
+    /// <summary>
+    /// A page built on ContentBasePage.
+    /// </summary>
+    public interface IContentBasePage
+    {
+    }
+}

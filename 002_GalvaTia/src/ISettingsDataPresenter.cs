@@ -1,0 +1,9 @@
+namespace GalvaTia
+{
+    /// <summary>
+    /// Data held by the settings presenter.
+    /// </summary>
+    public interface ISettingsDataPresenter
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalvaTia
+{
+    /// <summary>
+    /// Remote utility calls.
+    /// </summary>
+    public interface IUtlDataService
+    {
+    }
+}

@@ -1,7 +1,6 @@
 using System;
 using GalvaTia.ViewModels;
 using Xamarin.Forms;
-using Xamarin.CommunityToolkit.Extensions;
 using System.Windows.Input;
 namespace GalvaTia
 {

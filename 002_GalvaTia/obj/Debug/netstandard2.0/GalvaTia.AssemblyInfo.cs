@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("GalvaTia")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+71df77fbbc4fdd02ea699549aa9710463922069e")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+25e34e7bfc0fbebbd026d1f8fa021128c59c6541")]
 [assembly: System.Reflection.AssemblyProductAttribute("GalvaTia")]
 [assembly: System.Reflection.AssemblyTitleAttribute("GalvaTia")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]

@@ -282,9 +282,13 @@ namespace GalvaTia
         {
             try
             {
-                // When no server choice was saved, the production server is used, before the last
-                // session is loaded against it.
-                if (SessionManager.Instance.IsSrvTest == null)
+                // The saved server choice is applied before the last session is loaded against it;
+                // with no choice saved, the production server is used.
+                if (SessionManager.Instance.IsSrvTest == true)
+                {
+                    ClientConstants.SetSrvTest();
+                }
+                else
                 {
                     ClientConstants.SetSrvProd();
                 }

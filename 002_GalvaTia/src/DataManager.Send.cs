@@ -134,8 +134,8 @@ namespace GalvaTia
                                     DeliverComElement p = new DeliverComElement()
                                     {
                                         CodiceCollo = pk.CodiceCollo,
-                                        CodiceConsegna = CurrentDeliveryCode,
-                                        CodiceVettore = CurrentVectorCode,
+                                        CodiceConsegna = grp.DeliveryVector.CodiceConsegna,
+                                        CodiceVettore = grp.DeliveryVector.CodiceVettore,
                                         DataOraConsegna = (string.IsNullOrWhiteSpace(pk.TimeDelivered)) ? "00010101000000" : pk.TimeDelivered,
                                         Latitudine = pk.Latitude,
                                         Longitudine = pk.Longitude,

@@ -770,8 +770,6 @@ namespace GalvaTia
             
             try
             {
-                // The data semaphore is disposed before sending starts, and Send then waits on it.
-                semaphoreSlimData.Dispose();
                 await StartSending();
             }
             catch (Exception ex)

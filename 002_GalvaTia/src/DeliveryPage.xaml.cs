@@ -7,6 +7,7 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Microsoft.AppCenter.Crashes;
 using GalvaTia.ViewModels;
+using Rg.Plugins.Popup.Extensions;
 
 namespace GalvaTia
 {
@@ -20,6 +21,7 @@ namespace GalvaTia
         public DeliveryPage(string deliveryGroupKey, string deliveryClientKey)
         {
             InitializeComponent();
+            PackListView.ItemTemplate = CreatePackItemTemplate();
 
             _viewBinder = new DeliveryPageViewBinder(this, deliveryGroupKey, deliveryClientKey);
             BindingContext = this._viewBinder;
@@ -180,8 +182,24 @@ namespace GalvaTia
             App.BC.EventDataRead -= BC_EventDataRead;
         }
 
-        private void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        /// <summary>
+        /// Handles a tap on a package row by opening its detail popup. Selection is left as is, so
+        /// tapping the same row again raises no new event until another row is chosen.
+        /// </summary>
+        private async void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            if (e.SelectedItem != null)
+            {
+                PackingViewModel clickedPack = e.SelectedItem as PackingViewModel;
+
+                if (clickedPack == null)
+                    return;
+
+                // Only PackingViewModel items reach here; other item types return above.
+                await Navigation.PushPopupAsync(new Logic.DeliveryDetailsPartialView(e.SelectedItem as PackingViewModel), animationsEnabled: true);
+
+                return;
+            }
         }
 
         private async void GpsButton_Clicked(object sender, EventArgs e)

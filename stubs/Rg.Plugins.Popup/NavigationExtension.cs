@@ -1,0 +1,22 @@
+// Stand-in for Rg.Plugins.Popup's INavigation extensions: a page's Navigation pushes and pops
+// popups on the one popup stack (PopupNavigation.Instance).
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+
+namespace Rg.Plugins.Popup.Extensions
+{
+    public static class NavigationExtension
+    {
+        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animationsEnabled = true)
+        {
+            return PopupNavigation.Instance.PushAsync(page, animationsEnabled);
+        }
+
+        public static Task PopPopupAsync(this INavigation sender, bool animationsEnabled = true)
+        {
+            return PopupNavigation.Instance.PopAsync(animationsEnabled);
+        }
+    }
+}

@@ -54,7 +54,7 @@ namespace GalvaTia.Droid
                         if (labelType != null && labelType.Length > 0)
                         {
                             //If you customize the type you need to take this into account.
-                            if (App.MANUFACTORER == EN_MANUFACTORER.MCMOTOROLA && labelType.Length > 10)
+                            if (App.MANUFACTORER == EN_MANUFACTORER.ZEBRA && labelType.Length > 10)
                                 labelType = labelType.Substring(11);
                         }
                         else
@@ -63,14 +63,14 @@ namespace GalvaTia.Droid
                         data = scan_label.ToString();
                     }
 
-                    scanDataReceived?.Invoke(this, new StatusEventArgs(data: data, barcodeType: labelType));
+                    scanDataReceived?.Invoke(this, new StatusEventArgs(dataIn: data, barcodeTypeIn: labelType));
                 }
                 else
-                    scanDataReceived?.Invoke(this, new StatusEventArgs(data: i.DataString, barcodeType: null));
+                    scanDataReceived?.Invoke(this, new StatusEventArgs(dataIn: i.DataString, barcodeTypeIn: null));
             }
 			catch (Exception ex)
 			{
-                scanDataReceived?.Invoke(this, new StatusEventArgs(data: i.DataString, barcodeType: null));
+                scanDataReceived?.Invoke(this, new StatusEventArgs(dataIn: i.DataString, barcodeTypeIn: null));
 				App.TrackError(ex);
             }
         }

@@ -5,9 +5,9 @@ using Android.Text;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(GalvaTia.Droid.BarcodeScanService))]
 namespace GalvaTia.Droid
 {
 	class BarcodeScanService : IBarcodeScanService
@@ -23,9 +23,9 @@ namespace GalvaTia.Droid
             //BrodacastReceiver Barcode Services Parameters
             IntentDefs = new Dictionary<EN_MANUFACTORER, IntentClass>()
             {
-               //Datalogic Scanning Service Intent Configuration
+               //Newland (nlscan) Scanning Service Intent Configuration
                 { 
-                    EN_MANUFACTORER.DATALOGIC, new IntentClass()
+                    EN_MANUFACTORER.NEWLAND, new IntentClass()
                     {
                          INTENT_CATEGORY = "android.intent.category.DEFAULT"
                        , INTENT_REGISTER_SCAN = "nlscan.action.SCANNER_RESULT"
@@ -46,7 +46,7 @@ namespace GalvaTia.Droid
 
                 //Motorola Scanning Service Intent Configuration
                 {
-                    EN_MANUFACTORER.MCMOTOROLA, new IntentClass()
+                    EN_MANUFACTORER.ZEBRA, new IntentClass()
                     {
                         BASENAME  =  "com.motorolasolutions.emdk.datawedge"
                        , INTENT_CATEGORY = "android.intent.category.DEFAULT"
@@ -60,9 +60,9 @@ namespace GalvaTia.Droid
                      }
                 },
 
-                //Honeywell VM Scanning Service Intent Configuration
+                //M3 Mobile Scanning Service Intent Configuration (the Honeywell VM and DC entries sent these same M3 intents)
                 {
-                    EN_MANUFACTORER.HONEYWELLVM, new IntentClass()
+                    EN_MANUFACTORER.M3MOBILE, new IntentClass()
                     {
                         BASENAME = ""
                       , INTENT_CATEGORY = "com.sf.barcode.category"
@@ -75,22 +75,6 @@ namespace GalvaTia.Droid
                       , INTENT_CONFIG_SCAN = ""
                     }
                   },
-
-                //Honeywell DC Scanning Service Intent Configuration
-                {
-                     EN_MANUFACTORER.HONEYWELLDC, new IntentClass()
-                     {
-                         BASENAME = "",
-                         INTENT_CATEGORY = "com.sf.barcode.category"
-                       , INTENT_REGISTER_SCAN = "com.android.server.scannerservice.broadcast"
-                       , SOURCE_TAG = ""
-                       , DATA_STRING_TAG1 = "m3scannerdata"
-                       , LABEL_TYPE_TAG = "m3scanner_code_type"
-                       , INTENT_START_SCAN = ""
-                       , INTENT_STOP_SCAN = ""
-                       , INTENT_CONFIG_SCAN = ""
-                     }
-                },
 
                 //Unitech Scanning Service Intent Configuration
                 {
@@ -108,7 +92,7 @@ namespace GalvaTia.Droid
                 },
 
                 {
-                    EN_MANUFACTORER.IDATA, new IntentClass()
+                    EN_MANUFACTORER.UROVO, new IntentClass()
                     {
 
                         BASENAME = ""
@@ -298,7 +282,7 @@ namespace GalvaTia.Droid
                     _context.SendBroadcast(intent);
                 }
  
-                if (App.MANUFACTORER == EN_MANUFACTORER.MCMOTOROLA) {
+                if (App.MANUFACTORER == EN_MANUFACTORER.ZEBRA) {
                     EnableDW();
 
                     bool updated = Preferences.Get("datawedge_updated", false);

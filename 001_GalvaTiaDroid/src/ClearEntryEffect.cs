@@ -10,6 +10,8 @@ using Android.Runtime;
 using Android.Text;
 using Android.Util;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("it.obteren")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(GalvaTia.Droid.ClearEntryEffect), nameof(GalvaTia.Droid.ClearEntryEffect))]
 namespace GalvaTia.Droid
 {
     public class ClearEntryEffect : PlatformEffect

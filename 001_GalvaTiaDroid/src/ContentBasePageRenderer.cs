@@ -9,6 +9,7 @@ using Android.Widget;
 using Android.Views;
 using Android.Graphics;
 
+[assembly: ExportRenderer(typeof(GalvaTia.ContentBasePage), typeof(GalvaTia.Droid.ContentBasePageRenderer))]
 namespace GalvaTia.Droid
 {
     public class ContentBasePageRenderer : Xamarin.Forms.Platform.Android.PageRenderer

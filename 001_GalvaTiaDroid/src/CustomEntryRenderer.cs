@@ -5,7 +5,7 @@ using Android.Widget;
 using Android.Graphics.Drawables;
 using Android.Graphics;
 
-
+[assembly: ExportRenderer(typeof(GalvaTia.CustomEntry), typeof(GalvaTia.Droid.CustomEntryRenderer))]
 
 namespace GalvaTia.Droid
 {

@@ -8,6 +8,7 @@ using Android.Content;
 using Android.Views.InputMethods;
 using Xamarin.Essentials;
 
+[assembly: Dependency(typeof(GalvaTia.Droid.FileManager))]
 namespace GalvaTia.Droid
 {
     /// <summary>

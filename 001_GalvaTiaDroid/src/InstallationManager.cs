@@ -9,6 +9,7 @@ using AndroidX.Core.Content;
 using System.Globalization;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(GalvaTia.Droid.InstallationManager))]
 namespace GalvaTia.Droid
 {
     /// <summary>

@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Media;
 using Android.Widget;
 
+[assembly: Xamarin.Forms.Dependency(typeof(GalvaTia.Droid.PlaySoundService))]
 namespace GalvaTia.Droid
 {
     public class PlaySoundService : IPlaySoundService

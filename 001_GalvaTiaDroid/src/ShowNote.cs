@@ -18,6 +18,7 @@ using Process = Java.Lang.Process;
 
 namespace GalvaTia.Droid
 {
+    [Activity(Label = "GalvaTia")]
     public class ShowNote : Activity
     {
         public static readonly string AppImsDownloadUrl = "https://" + "//updates.example/" + Application.Context.PackageName + ".apk";

@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using GalvaTia.Droid;
 
+[assembly: ExportRenderer(typeof(ViewCell), typeof(ViewCellRendererForAndroid))]
 namespace GalvaTia.Droid
 {
     public class ViewCellRendererForAndroid : ViewCellRenderer

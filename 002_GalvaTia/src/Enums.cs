@@ -39,6 +39,7 @@ namespace GalvaTia
         NEWLAND = 6,
         EMDOOR = 7,
         M3MOBILE = 8,
-        UROVO = 9
+        UROVO = 9,
+        UNITECH = 10
     }
 }

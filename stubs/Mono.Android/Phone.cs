@@ -252,5 +252,20 @@ namespace Android
             Phone.Dismiss(this);
             action?.Invoke();
         }
+
+        /// <summary>Whether the back key closes it (dialogs yes, toasts take no keys).</summary>
+        public bool Cancelable { get; set; } = true;
+
+        /// <summary>Run when the back key closes it.</summary>
+        public Action Cancelled { get; set; }
+
+        /// <summary>The back key on the overlay: closes it and runs Cancelled, if it is cancelable.</summary>
+        public void Cancel()
+        {
+            if (!Cancelable)
+                return;
+            Phone.Dismiss(this);
+            Cancelled?.Invoke();
+        }
     }
 }

@@ -8,6 +8,7 @@ using Android.Util;
 using AndroidX.Core.App;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(GalvaTia.Droid.Services.LocationService))]
 namespace GalvaTia.Droid.Services
 {
     [Service]

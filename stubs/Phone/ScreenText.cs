@@ -220,7 +220,7 @@ namespace GalvaTia.PhoneHost
             return e.LogicalChildren.Any(HasControls);
         }
 
-        /// <summary>What a plain element shows: a label's text, an image's file, a busy indicator.</summary>
+        /// <summary>What a plain element shows: a label's text, an image's file, a busy indicator, a map's centre and pins.</summary>
         static string Shown(Element e)
         {
             switch (e)
@@ -233,6 +233,9 @@ namespace GalvaTia.PhoneHost
                     return name == null ? null : "(" + name + ")";
                 case ActivityIndicator ai:
                     return ai.IsRunning ? "(busy...)" : null;
+                case Xamarin.Forms.Maps.Map map:
+                    var region = map.VisibleRegion == null ? "" : " " + map.VisibleRegion.Center.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + map.VisibleRegion.Center.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    return "(map" + region + string.Concat(map.Pins.Select(p => " | pin " + p.Label + ", " + p.Address)) + ")";
                 default:
                     return null;
             }

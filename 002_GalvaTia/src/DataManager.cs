@@ -656,6 +656,7 @@ namespace GalvaTia
                 if (delivery.STATE != EN_DELIVER_STATE.TODELIVER)
                 {
                     delivery.COMSTATE = EN_COM_STATE.TOSEND;
+                    SaveBk();
                     // Not awaited; the caller goes on while sending runs, and StartSending may
                     // also start the 30 s retry timer.
                     StartSending().ConfigureAwait(false);

@@ -214,7 +214,7 @@ namespace GalvaTia
                     }
                 }
                 #endregion
-                DependencyService.Get<IFileManager>().RecreateMediaFolder(App.MediaFolder);
+                DependencyService.Get<IFileManager>().RecreateMediaFolder(App.MediaFolder, 0);
 
             }
             catch (Exception ex)

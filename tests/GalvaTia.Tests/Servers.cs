@@ -88,6 +88,18 @@ namespace GalvaTia.Tests
             process = null;
         }
 
+        /// <summary>Stops the server as Ctrl+Z does: it answers nothing but keeps its state.</summary>
+        public void Pause() => Signal("STOP");
+
+        /// <summary>Lets a paused server go on, as fg does.</summary>
+        public void Resume() => Signal("CONT");
+
+        void Signal(string name)
+        {
+            using (var kill = Process.Start("kill", "-" + name + " " + process.Id))
+                kill.WaitForExit();
+        }
+
         public void Restart()
         {
             Stop();

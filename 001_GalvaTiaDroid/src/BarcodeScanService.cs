@@ -60,9 +60,9 @@ namespace GalvaTia.Droid
                      }
                 },
 
-                //M3 Mobile Scanning Service Intent Configuration (the Honeywell VM and DC entries sent these same M3 intents)
+                //Honeywell VM Scanning Service Intent Configuration
                 {
-                    EN_MANUFACTORER.M3MOBILE, new IntentClass()
+                    EN_MANUFACTORER.HONEYWELL, new IntentClass()
                     {
                         BASENAME = ""
                       , INTENT_CATEGORY = "com.sf.barcode.category"
@@ -75,6 +75,22 @@ namespace GalvaTia.Droid
                       , INTENT_CONFIG_SCAN = ""
                     }
                   },
+
+                //Honeywell DC Scanning Service Intent Configuration
+                {
+                     EN_MANUFACTORER.M3MOBILE, new IntentClass()
+                     {
+                         BASENAME = "",
+                         INTENT_CATEGORY = "com.sf.barcode.category"
+                       , INTENT_REGISTER_SCAN = "com.android.server.scannerservice.broadcast"
+                       , SOURCE_TAG = ""
+                       , DATA_STRING_TAG1 = "m3scannerdata"
+                       , LABEL_TYPE_TAG = "m3scanner_code_type"
+                       , INTENT_START_SCAN = ""
+                       , INTENT_STOP_SCAN = ""
+                       , INTENT_CONFIG_SCAN = ""
+                     }
+                },
 
                 //Unitech Scanning Service Intent Configuration
                 {

@@ -214,6 +214,7 @@ namespace GalvaTia
                     }
                 }
                 #endregion
+                SaveBk();
                 DependencyService.Get<IFileManager>().RecreateMediaFolder(App.MediaFolder, 0);
 
             }

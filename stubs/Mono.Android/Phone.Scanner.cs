@@ -1,7 +1,8 @@
 // Stand-in for the phone's barcode scanner hardware and its vendor service: a scan becomes the
 // broadcast the scanner of the phone's maker sends (Zebra DataWedge as the app's profile configured
-// it, Newland "Alps" nlscan, M3 Mobile, Urovo). DataWedge takes its configuration from the
-// com.motorolasolutions.emdk.datawedge.api.ACTION broadcasts the app sends.
+// it, Newland "Alps" nlscan, M3 Mobile, Urovo; a Honeywell phone sends the same broadcast as
+// M3 Mobile). DataWedge takes its configuration from the com.motorolasolutions.emdk.datawedge.api.ACTION
+// broadcasts the app sends.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -63,7 +64,7 @@ namespace Android
                     .PutExtra("SCAN_BARCODE_TYPE", 1)
                     .PutExtra("SCAN_STATE", "ok");
             }
-            else if (maker == "M3MOBILE")
+            else if (maker == "M3MOBILE" || maker == "HONEYWELL")
             {
                 intent = new Intent("com.android.server.scannerservice.broadcast")
                     .PutExtra("m3scannerdata", code)

@@ -171,8 +171,10 @@ namespace GalvaTia.Tests
         {
             Download();
             Open("100200300407");
+            var scanned = DateTime.Now.ToString("yyyyMMddHHmmss");
             Phone.Send("scan 100200300407");
             Phone.WaitFor("1/1");
+            var confirmed = DateTime.Now.ToString("yyyyMMddHHmmss");
             Phone.Send("net off");
             Phone.Tap("COMPLETA");
             Phone.WaitFor("Confermare la consegna?");
@@ -180,9 +182,14 @@ namespace GalvaTia.Tests
             Phone.WaitFor("== HomePage");
             Assert.False(File.Exists(Path.Combine(AS400Out, "outcomes", "100200300407.json")));
 
+            Thread.Sleep(1000);
             Phone.Restart();
             Phone.WaitFor("== HomePage");
-            Assert.Equal("B", S(Outcome("100200300407"), "tipo_picking"));
+            var outcome = Outcome("100200300407");
+            Assert.Equal("B", S(outcome, "tipo_picking"));
+            // The parcel goes out with the time it was confirmed, not the time of the restart.
+            var sent = S(outcome, "data_ora_consegna");
+            Assert.True(string.CompareOrdinal(scanned, sent) <= 0 && string.CompareOrdinal(sent, confirmed) <= 0, sent);
         }
     }
 }

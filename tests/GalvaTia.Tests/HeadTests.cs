@@ -28,6 +28,7 @@ namespace GalvaTia.Tests
         [Theory]
         [InlineData("Zebra Technologies")]
         [InlineData("Alps")]
+        [InlineData("Honeywell")]
         public void A_scan_of_the_makers_scanner_reaches_the_barcode_service(string maker)
         {
             Start(maker);

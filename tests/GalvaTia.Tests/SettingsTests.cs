@@ -98,6 +98,12 @@ namespace GalvaTia.Tests
             Confirm("Cancellare tutte le foto?");
             Phone.WaitFor("Photo: 0");
             Assert.Empty(Directory.GetFiles(Media));
+
+            // The stop does not show the deleted photo again after a restart.
+            Phone.Restart();
+            Phone.WaitFor("== HomePage");
+            Phone.Send("scan 100200300407");
+            Assert.DoesNotContain("ZalvavoMedia", Phone.WaitFor("== DeliveryPage"));
         }
 
         [Fact]

@@ -142,10 +142,11 @@ namespace GalvaTia.ViewModels
             }
         }
 
+        [JsonProperty]
         public string TimeDelivered
         {
             get { return _TimeDelivered; }
-            // Private so the delivery time can only come from the STATE setter.
+            // Private so the delivery time can only come from the STATE setter, or from the saved list.
             private set
             {
                 _TimeDelivered = value;

@@ -272,7 +272,9 @@ namespace GalvaTia.Droid
         }
         void UnregisterScan()
         {
-            _context.UnregisterReceiver(_broadcastReceiver);
+            if (_bRegistered)
+                _context.UnregisterReceiver(_broadcastReceiver);
+            _bRegistered = false;
             _IsReaderReady = false;
         }
         void ConfigScan() {

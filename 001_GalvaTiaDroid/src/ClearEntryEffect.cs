@@ -17,6 +17,7 @@ namespace GalvaTia.Droid
     public class ClearEntryEffect : PlatformEffect
     {
         bool _attached = false;
+        OnTextChangedListener _textChangedListener;
 
         public static void Initialize() { }
 
@@ -32,13 +33,15 @@ namespace GalvaTia.Droid
 
         protected override void OnDetached()
         {
-            
+            ((TextView)Control).RemoveTextChangedListener(_textChangedListener);
+            ((AView)Control).FocusChange -= EditText_FocusChange;
         }
 
         void ConfigureControl()
         {
             var editText = (AndroidEntry)Control;
-            ((TextView)editText).AddTextChangedListener(new OnTextChangedListener(editText));
+            _textChangedListener = new OnTextChangedListener(editText);
+            ((TextView)editText).AddTextChangedListener(_textChangedListener);
             ((AView)editText).FocusChange += new EventHandler<AView.FocusChangeEventArgs>(EditText_FocusChange);
         }
 
@@ -87,7 +90,7 @@ namespace GalvaTia.Droid
 
         public void OnTextChanged(ICharSequence s, int start, int before, int count)
         {
-            if ((start + count) == 0)
+            if (s.Length() == 0)
             {
                 ((TextView)_editText).SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, 0, 0);
                 return;
@@ -110,7 +113,7 @@ namespace GalvaTia.Droid
 
                 if (editText.Text.Length > 0 && editText.GetCompoundDrawables()[2] != null)
                 {
-                    int xTouchCoordinates = ((View)editText).Right - editText.GetCompoundDrawables()[2].Bounds.Width();
+                    int xTouchCoordinates = ((View)editText).Width - editText.GetCompoundDrawables()[2].Bounds.Width();
                     int right = ((View)editText).Right;
                     int top = ((View)editText).Top;
                     int bottom = ((View)editText).Bottom;

@@ -42,6 +42,7 @@ namespace GalvaTia.Droid
             {
                 //Play Store not installed try webpage
                 Intent otherStoreIntent = new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://play.google.com/store/apps/details?id=" + packageName));
+                otherStoreIntent.SetFlags(ActivityFlags.NewTask);
                 Android.App.Application.Context.StartActivity(otherStoreIntent);
             }
             catch (Exception ex)
@@ -109,7 +110,9 @@ namespace GalvaTia.Droid
         /// </summary>
         public System.Threading.Tasks.Task InstallApk()
         {
-            return InstallApk(AppImsDownloadUrl);
+            // InstallApk(string) installs a local file, so the apk is downloaded first.
+            DownloadApk();
+            return Task.FromResult(true);
         }
 
         /// <summary>
@@ -123,7 +126,7 @@ namespace GalvaTia.Droid
                 return Task.FromResult(false);
             }
 
-            return InstallApk(AppImsDownloadUrl);
+            return InstallApk();
         }
 
         /// <summary>

@@ -126,10 +126,6 @@ namespace GalvaTia.Droid
                     Log.Warn(TAG, "User did not grant permission for the location.");
                 }
             }
-            else
-            {
-                base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
-            }
 
             // Forwarded so pending Xamarin.Essentials permission requests complete.
             Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
@@ -228,6 +224,7 @@ namespace GalvaTia.Droid
         protected override void OnDestroy()
         {
             System.Console.WriteLine("OnDestroy: Location app is becoming inactive");
+            UnregisterReceiver(mReceiver);
             base.OnDestroy();
             MainLocation.StopLocationService();
         }

@@ -28,6 +28,7 @@ namespace GalvaTia.Droid
                 var mp = MediaPlayer.Create(Android.App.Application.Context, Resource.Raw.BIP);
                 if (mp != null)
                 {
+                    mp.Completion += (s, e) => mp.Release();
                     mp.Start();
                 }
             }

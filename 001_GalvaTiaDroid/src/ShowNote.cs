@@ -321,18 +321,19 @@ namespace GalvaTia.Droid
                                 {
                                     Toast.MakeText(ApplicationContext, "Aggiorno Applicazione...Attendere", ToastLength.Short).Show();
 
-                                    Java.IO.File mFile = new Java.IO.File(Android.OS.Environment.DirectoryDownloads + Application.Context.PackageName);
+                                    Java.IO.File mFile = new Java.IO.File(System.IO.Path.Combine(_parent.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath, Application.Context.PackageName));
 
                                     if (mFile.Exists())
                                     {
                                         try
                                         {
-                                            string command = "pm install -r " + Android.OS.Environment.DirectoryDownloads + "/" + Application.Context.PackageName;
+                                            string command = "pm install -r " + mFile.AbsolutePath;
 
                                             Process iProc = Runtime.GetRuntime().Exec(new string[] {
                                             "su", "-c", command}
                                             );
-                                            iProc.WaitFor();
+                                            if (iProc.WaitFor() != 0)
+                                                throw new System.Exception(command);
 
                                             Toast.MakeText(ApplicationContext, "App aggiornata con successo.", ToastLength.Short).Show();
                                         }

@@ -7,10 +7,14 @@ namespace Android.Media
     public class MediaPlayer : Java.Lang.Object
     {
         readonly string resource;
+        bool released;
 
         MediaPlayer(string resource) => this.resource = resource;
 
         public bool IsPlaying { get; private set; }
+
+        /// <summary>Raised when the sound has played to its end.</summary>
+        public event System.EventHandler Completion;
 
         /// <summary>A player prepared with a raw resource of the app, or null if the app has no such resource.</summary>
         public static MediaPlayer Create(Context context, int resid)
@@ -21,10 +25,16 @@ namespace Android.Media
 
         public void Start()
         {
+            if (released)
+                throw new Java.Lang.IllegalStateException("MediaPlayer released");
             IsPlaying = true;
             Phone.Log("sound", resource);
             IsPlaying = false;
+            Completion?.Invoke(this, System.EventArgs.Empty);
         }
+
+        /// <summary>Frees the player; it cannot be started again.</summary>
+        public void Release() => released = true;
     }
 
     public enum RingtoneType

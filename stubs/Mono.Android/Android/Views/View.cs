@@ -28,6 +28,7 @@ namespace Android.Views
         public int Top { get; }
         public int Right { get; }
         public int Bottom { get; }
+        public int Width => Right - Left;
 
         /// <summary>The token of the window the view is in: its activity.</summary>
         public Android.OS.IBinder WindowToken { get; } = new Android.OS.Binder();

@@ -39,6 +39,8 @@ namespace Android.Widget
 
         public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
 
+        public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
+
         /// <summary>Left, top, right, bottom drawables (start and end are left and right, left-to-right).</summary>
         public Drawable[] GetCompoundDrawables() => (Drawable[])compound.Clone();
 

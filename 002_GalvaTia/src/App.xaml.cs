@@ -639,7 +639,7 @@ namespace GalvaTia
                 }
 
                 //search permission
-                gpsOk = await DevicePermissions.CheckGpsPermissionsGranted().ConfigureAwait(false);
+                gpsOk = await DevicePermissions.CheckGpsPermissionsGranted();
                 if (gpsOk == false && !skipAlert)
                     await PopUpErrMsg("Attenzione non si dispone dei permessi per rilevare la posizione!");
 

@@ -1,6 +1,7 @@
 using GalvaTia.Helpers;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -73,7 +74,7 @@ namespace GalvaTia
         {
             string url;
             var toSend = Newtonsoft.Json.Linq.JObject.FromObject(classToSend);
-            var str = string.Join("/", toSend.PropertyValues());
+            var str = string.Join("/", toSend.PropertyValues().Select(v => Uri.EscapeDataString(v.ToString())));
             url = this._uri?.ToString() + urlResource + "/" + str;
             enpointTmp = url;
             var request = new HttpRequestMessage(method, url);
@@ -83,7 +84,7 @@ namespace GalvaTia
         {
             string url;
             var toSend = Newtonsoft.Json.Linq.JObject.FromObject(classToSend);
-            var str = string.Join("/", toSend.PropertyValues());
+            var str = string.Join("/", toSend.PropertyValues().Select(v => Uri.EscapeDataString(v.ToString())));
             url = this._uri?.ToString() + urlResource + "/" + str;
             HttpRequestMessage request = new HttpRequestMessage(method, url);
             var httpContent = new StringContent(content, Encoding.ASCII);

@@ -45,9 +45,8 @@ namespace GalvaTia
 
                 if (ComQueue.FirstOrDefault(e => e.CodiceCollo.Equals(element.CodiceCollo)) == null)
                 {
-                    // Date is assigned twice, so the time value overwrites the date value.
                     element.Date = DateTime.Today.ToDateInt();
-                    element.Date = DateTime.Now.ToTimeInt();
+                    element.Time = DateTime.Now.ToTimeInt();
                     ComQueue.Enqueue(element);
                     // Saved on every change, so the queue survives an app restart.
                     SaveBk();
@@ -160,9 +159,9 @@ namespace GalvaTia
             try
             {
                 RemoteDataManager.Instance.DismissSendingData();
-                ComQueue.Clear();
+                ComQueue?.Clear();
                 SaveBk();
-                QueueChanged?.Invoke(ComQueue.Count);
+                QueueChanged?.Invoke(Count);
 
                 Log.Clear();
             }
@@ -194,7 +193,7 @@ namespace GalvaTia
         private void SaveBk()
         {
             // An empty queue is stored as null, which LoadBk treats as nothing to restore.
-            string data = ComQueue.Count == 0 ? null : JsonConvert.SerializeObject(ComQueue.ToList()) ;
+            string data = Count == 0 ? null : JsonConvert.SerializeObject(ComQueue.ToList()) ;
 
             Preferences.Set("ComQueue", data);
         }

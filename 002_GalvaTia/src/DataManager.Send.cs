@@ -265,7 +265,7 @@ namespace GalvaTia
                                         SaveBk();
                                     }
                                 }
-                                else  //alert non mando la foto se lo stato è stato impostato erroneamente, annullando
+                                else if (pk.HasMediaToSend)  //alert non mando la foto se lo stato è stato impostato erroneamente, annullando
                                 {
                                     LogActivity("ERR_SND_5", $"cod.Collo:{ pk.CodiceCollo}");
                                     pk.ComMediaState = EN_COM_STATE.NULL;

@@ -107,10 +107,11 @@ namespace GalvaTia
                     }
 
                     // After the merge, groups older than MAXDAYSTOKEEP and groups that are no
-                    // longer Pending are removed. The current group is not reset here, so it can
-                    // still point at a group that was just removed.
+                    // longer Pending are removed, and a current group among them is deselected.
                     DeliveryGroupList = DeliveryGroupList.Where(g => g.DownloadDate.DateDiffFromToday() <= MAXDAYSTOKEEP).ToList();
                     DeliveryGroupList = DeliveryGroupList.Where(g => g.Pending).ToList();
+                    if (CurrentDeliveryGroup != null && !DeliveryGroupList.Contains(CurrentDeliveryGroup))
+                        CurrentDeliveryGroup = null;
                     SaveBk();
                     RefreshTot();
                 }
@@ -750,7 +751,7 @@ namespace GalvaTia
         /// Serializes the whole list on every call, so each state change rewrites the full backup.
         /// A null list is stored as null.
         /// </summary>
-        private void SaveBk()
+        public void SaveBk()
         {
             try
             {

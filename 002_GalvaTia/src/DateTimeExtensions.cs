@@ -204,9 +204,9 @@ public static class DateTimeExtensions
 
     public static string ToTimeString(this int time)  // HHmmss
     {
-        // An int drops the leading zero of hours before 10, so 93005 is five characters long and
-        // falls to "00:00".
-        return ToTimeString(time.ToString());
+        // An int drops the leading zero of hours before 10, so it is padded back to six digits:
+        // 93005 reads as 09:30.
+        return ToTimeString(time.ToString("000000"));
 
     }
 

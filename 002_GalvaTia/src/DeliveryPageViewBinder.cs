@@ -560,10 +560,9 @@ namespace GalvaTia
                     this.PackingListToShow = packingList != null ? new ObservableCollection<PackingViewModel>(packingList) : null;
                     this.DeliveryGroupCode = deliveryGroup.DeliveryCode;
 
-                    // When packingList is null the Count on the next line throws, and the handler
-                    // keeps the old counter.
-                    var nDelivered = packingList?.Where(p => p.STATE == EN_PACK_STATE.DELIVERED)?.Count();
-                    PackingConTot = nDelivered + "/" + packingList.Count;
+                    // A delivery that is not found, or has no parcels, counts as "0/0".
+                    var nDelivered = packingList?.Where(p => p.STATE == EN_PACK_STATE.DELIVERED)?.Count() ?? 0;
+                    PackingConTot = nDelivered + "/" + (packingList?.Count ?? 0);
                 }
                 else
                 {
@@ -712,6 +711,7 @@ namespace GalvaTia
         /// </summary>
         public async void ExecuteSetDelivered()
         {
+            if (_PackingListToShow == null) return;
             var notStarted = _PackingListToShow.All(p => p.STATE == EN_PACK_STATE.TODELIVER);
             var notFinished = _PackingListToShow.Any(p => p.STATE == EN_PACK_STATE.TODELIVER);
 
@@ -744,6 +744,7 @@ namespace GalvaTia
         /// </summary>
         public async void ExecuteSetNotDelivered()
         {
+            if (_PackingListToShow == null) return;
             if (_PackingListToShow.Any(p => p.STATE == EN_PACK_STATE.DELIVERED))
             {
                 await App.PopUpMsg("Non è possibile annullare la consegna perchè è stato scansionato almeno un collo.");

@@ -210,6 +210,7 @@ namespace GalvaTia
                                         Delivery.CodiceAnomalia = null;
                                         Delivery.TestoAnomalia = null;
                                 }
+                                DataManager.Instance.SaveBk();
                                 _view.Refresh();
                         }
                 }

@@ -40,7 +40,7 @@ namespace GalvaTia
 
 
                 int statusCode = (int)response.StatusCode;
-                if (response.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode || statusCode == DocErrorCode)
                 {
                     if (statusCode == DocSuccessCode || statusCode == DocErrorCode)
                     {

@@ -50,8 +50,8 @@ namespace GalvaTia
             InternetConnectionException exInternet;
             Type type = e.GetType();
 
-            // Types are matched exactly, so a subclass of any listed exception falls through to
-            // the final generic branch.
+            // Types are matched exactly, but for JsonException and its subclasses, so a subclass of
+            // any other listed exception falls through to the final generic branch.
             if (type == typeof(HttpRequestException))
             {
                 // The user message is the title joined directly to the inner message, with no
@@ -67,7 +67,7 @@ namespace GalvaTia
             {
                 return new Outcome<T, DataException>(new DataException(DataException.Types.invalidData, "Errore dati errati"));
             }
-            else if (type == typeof(JsonException))
+            else if (e is JsonException)
             {
                 return new Outcome<T, DataException>(new DataException(DataException.Types.invalidData, "Errore dati"));
             }

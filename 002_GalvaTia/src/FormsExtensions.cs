@@ -45,16 +45,16 @@ namespace GalvaTia
         /// <param name="page">Page.</param>
         public static async Task PushModalSingleAsync(this INavigation nav, Page page)
         {
-            // Duplicates are checked against NavigationStack, not ModalStack.
-            if (nav.NavigationStack.Count > 0)
+            // Duplicates are checked against the top of ModalStack.
+            if (nav.ModalStack.Count > 0)
             {
-                Type currentPage = nav.NavigationStack[nav.NavigationStack.Count - 1].GetType();
+                Type currentPage = nav.ModalStack[nav.ModalStack.Count - 1].GetType();
                 Type futurePage = page.GetType();
 
 
                 // If a NavigationPage is pushed the Page type is different (only for iOS)
                 if (currentPage == typeof(NavigationPage))
-                    currentPage = (nav.NavigationStack[nav.NavigationStack.Count - 1] as NavigationPage).RootPage?.GetType();
+                    currentPage = (nav.ModalStack[nav.ModalStack.Count - 1] as NavigationPage).RootPage?.GetType();
 
                 if (futurePage == typeof(NavigationPage))
                     futurePage = (page as NavigationPage).RootPage?.GetType();

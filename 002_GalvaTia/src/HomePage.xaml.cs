@@ -96,10 +96,10 @@ namespace GalvaTia
             {
                 // The steps run in order and share one try: if the token check throws, GPS,
                 // sending and the version check are all skipped and the error is only tracked.
-                await App.CheckToken(true).ConfigureAwait(false);
+                await App.CheckToken(true);
                 await App.CheckGps(false);
-                await DataManager.Instance.StartSending().ConfigureAwait(false);
-                var update = await GalvaTia.Helpers.AppDeviceInfo.IsUsingLatestImsVersion().ConfigureAwait(false);
+                await DataManager.Instance.StartSending();
+                var update = await GalvaTia.Helpers.AppDeviceInfo.IsUsingLatestImsVersion();
                 // Only an explicit false from the version check shows the update button; a null
                 // result (unknown) keeps it hidden.
                 _viewBinder.UpdateButtonVisible = update.HasValue && update.Value == false;

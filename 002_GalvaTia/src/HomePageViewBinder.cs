@@ -336,7 +336,7 @@ namespace GalvaTia
         }
 
         /// <summary>
-        /// Dims the button to 0.3 and restores it to 1 about 300 ms later on a continuation; the
+        /// Dims the button to 0.3 and restores it to 1 about 300 ms later on the UI thread; the
         /// await returns before the delay ends, so navigation is not held back.
         /// </summary>
         private async void changeLoadedOpacity()
@@ -344,7 +344,7 @@ namespace GalvaTia
             LoadedButtonOpacity = 0.3;
             await Task.Run(() =>
             {
-                Task.Delay(300).ContinueWith(t => LoadedButtonOpacity = 1);
+                Task.Delay(300).ContinueWith(t => Device.BeginInvokeOnMainThread(() => LoadedButtonOpacity = 1));
             });
         }
         private async void changeDeliveredOpacity()
@@ -352,7 +352,7 @@ namespace GalvaTia
             DeliveredButtonOpacity = 0.3;
             await Task.Run(() =>
             {
-                Task.Delay(300).ContinueWith(t => DeliveredButtonOpacity = 1);
+                Task.Delay(300).ContinueWith(t => Device.BeginInvokeOnMainThread(() => DeliveredButtonOpacity = 1));
             });
         }
         private async void changeNotDeliveredOpacity()
@@ -360,7 +360,7 @@ namespace GalvaTia
             NotDeliveredButtonOpacity = 0.3;
             await Task.Run(() =>
             {
-                Task.Delay(300).ContinueWith(t => NotDeliveredButtonOpacity = 1);
+                Task.Delay(300).ContinueWith(t => Device.BeginInvokeOnMainThread(() => NotDeliveredButtonOpacity = 1));
             });
         }
         private async void changeToDeliverOpacity()
@@ -368,7 +368,7 @@ namespace GalvaTia
             ToDeliverButtonOpacity = 0.3;
             await Task.Run(() =>
             {
-                Task.Delay(300).ContinueWith(t => ToDeliverButtonOpacity = 1);
+                Task.Delay(300).ContinueWith(t => Device.BeginInvokeOnMainThread(() => ToDeliverButtonOpacity = 1));
             });
         }
         private async void changeDownloadOpacity()
@@ -376,7 +376,7 @@ namespace GalvaTia
             DownloadButtonOpacity = 0.3;
             await Task.Run(() =>
             {
-                Task.Delay(300).ContinueWith(t => DownloadButtonOpacity = 1);
+                Task.Delay(300).ContinueWith(t => Device.BeginInvokeOnMainThread(() => DownloadButtonOpacity = 1));
             });
         }
     }

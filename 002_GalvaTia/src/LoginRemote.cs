@@ -42,7 +42,7 @@ namespace GalvaTia
                 var response = await _client.SendRequest();
 
                 int statusCode = (int)response.StatusCode;
-                if (response.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode || statusCode == loginErrorCode)
                 {
                     if (statusCode == loginSuccessCode || statusCode == loginErrorCode)
                     {

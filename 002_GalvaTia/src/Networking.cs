@@ -34,7 +34,7 @@ namespace GalvaTia
             }
             finally
             {
-                if (_tcpClient != null && _tcpClient.Connected)
+                if (_tcpClient != null)
                     _tcpClient.Close();
             }
         }

@@ -14,8 +14,8 @@ namespace GalvaTia
         public OutcomeData(T element, bool online)
         {
             // An element that is itself an Outcome<T, E> is unwrapped, so the stored element is
-            // its inner Element.
-            Type tel = element.GetType();
+            // its inner Element; a null element is stored as it is.
+            Type tel = element?.GetType();
             if (tel == typeof(Outcome<T, E>))
             { 
                 Outcome<T, E> rawO=element as Outcome<T,E>;
@@ -28,6 +28,7 @@ namespace GalvaTia
                 }
                 else
                 {
+                    _event = OutcomeDataEvents.error;
                     _error = rawO.Error;
                 }
                 _element= rawO.Element;
@@ -57,6 +58,7 @@ namespace GalvaTia
             }
             else
             {
+                _event = OutcomeDataEvents.error;
                 _error = outcome.Error;
             }
             _element = outcome.Element;

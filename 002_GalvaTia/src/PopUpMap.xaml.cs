@@ -66,8 +66,8 @@ namespace GalvaTia
 					// se c'è una posizione attuale la apro nella mappa esterna
 					if (curLocation != null)
 					{
-						// curLocation is only set once OnAppearing has finished, so an earlier tap
-						// opens the default coordinates.
+						// curLocation comes from the constructor's coordinates or is set once
+						// OnAppearing has finished, so an earlier tap opens the default coordinates.
 						await Map.OpenAsync(curLocation);
 					}
 					else
@@ -105,6 +105,8 @@ namespace GalvaTia
 			{
 				InitializeComponent();
 
+				if (lat != 0 || lon != 0)
+					curLocation = new Location(lat, lon);
 				this.BindingContext = this;
 			}
 			catch (Exception ex)
@@ -168,7 +170,7 @@ namespace GalvaTia
 				}
 				else
 				{
-					if (App.IsGpsEnabled())
+					if (curLocation == null && App.IsGpsEnabled())
 					{
 						// The request waits at most five seconds. If it returns null, the map
 						// falls back to the default position.

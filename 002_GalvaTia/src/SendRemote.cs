@@ -56,7 +56,7 @@ namespace GalvaTia
                 var response = await _client.SendRequest();
 
                 int statusCode = (int)response.StatusCode;
-                if (response.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode || statusCode == SendErrorCode)
                 {
                     if (statusCode == SendSuccessCode || statusCode == SendErrorCode)
                     {
@@ -96,7 +96,7 @@ namespace GalvaTia
                 var response = await _client.SendRequest();
 
                 int statusCode = (int)response.StatusCode;
-                if (response.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode || statusCode == SendErrorCode)
                 {
                     if (statusCode == SendSuccessCode || statusCode == SendErrorCode)
                     {

@@ -136,7 +136,9 @@ namespace GalvaTia
             Users users = JsonConvert.DeserializeObject<Users>(temp);
             if (users == null)
                 return true;
-            return users.DeleteUser(userId);
+            var deleted = users.DeleteUser(userId);
+            Preferences.Set("UsersSessions", JsonConvert.SerializeObject(users));
+            return deleted;
         }
 
         public bool TryToRestoreSession(string userId)

@@ -100,8 +100,7 @@ public static class StringExtensions
     {
         try
         {
-            // Only values within int range pass, so an 11-digit string is not numeric and ToLong
-            // returns 0 for it.
+            // Only values within int range pass, so an 11-digit string is not numeric.
             int.Parse(str);
             return true;
         }
@@ -285,7 +284,7 @@ public static class StringExtensions
         if (string.IsNullOrWhiteSpace(value))
             return 0;
 
-        else if (IsNumeric(value))
+        else if (long.TryParse(value, out _))
         {
             return long.Parse(value);
         }
@@ -313,9 +312,8 @@ public static class StringExtensions
 
     public static string CleanSerialized(this string s)
     {
-        // Reading the first character makes an empty string throw IndexOutOfRangeException before
-        // any cleaning.
-        char c = s[0];
+        // An empty string has no first character and comes back as "{}".
+        char c = s.FirstOrDefault();
 
         // Only printable ASCII (space to DEL) is kept, then braces are added so the text starts
         // with "{" and ends with "}".

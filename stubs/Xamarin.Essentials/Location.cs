@@ -6,6 +6,11 @@ namespace Xamarin.Essentials
 {
     public class Location
     {
+        public Location(double latitude, double longitude)
+            : this(latitude, longitude, DateTimeOffset.UtcNow)
+        {
+        }
+
         public Location(double latitude, double longitude, DateTimeOffset timestamp)
         {
             Latitude = latitude;

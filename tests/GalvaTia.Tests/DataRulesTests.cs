@@ -128,6 +128,46 @@ namespace GalvaTia.Tests
         }
 
         [Fact]
+        public async Task A_queued_stop_keeps_the_photo_already_sent_for_its_parcels_still_to_go_out()
+        {
+            var outDir = Path.Combine(Android.Phone.DataDir, "as400");
+            using var server = ServerProcess.As400(outDir);
+            server.Start();
+            var login = await RemoteDataManager.Instance.LoginDataService.DoLogin(new LoginViewModel { UserName = "mrossi", Password = "Consegne24" });
+            SessionManager.Instance.SaveSession(new UserModel("mrossi", login.Element.Access_token));
+            var manager = new DataManager();
+            Assert.Equal(OutcomeEvents.success, (await manager.LoadRemoteData()).Event);
+            var keys = manager.GetGroupAndDelivery("100200300401");
+            manager.SetCurrentDeliveryGroup(keys[0]);
+            var stop = manager.GetDelivery(keys[1]);
+
+            // The first parcel and the stop's photo went out on an earlier pass; the server refuses
+            // the third parcel, so the stop stays queued after this pass.
+            var photo = Path.Combine(Android.Phone.DataDir, "0004567_C001_20261213101500.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            foreach (var pk in stop.PackingList)
+            {
+                pk.STATE = EN_PACK_STATE.DELIVERED;
+                pk.PickMode = EN_PICK_MODE.B;
+            }
+            stop.PackingList[0].PhotoPath = photo;
+            stop.PackingList[0].ComMediaState = EN_COM_STATE.SENT;
+            stop.PackingList[0].ComState = EN_COM_STATE.SENT;
+            stop.PackingList[2].CodiceCollo = "100200300601";
+            stop.COMSTATE = EN_COM_STATE.TOSEND;
+            await manager.SendData();
+
+            Assert.Equal(EN_COM_STATE.TOSEND, stop.COMSTATE);
+            Assert.Equal(photo, stop.PackingList[0].PhotoPath);
+            Assert.Equal(EN_COM_STATE.SENT, stop.PackingList[0].ComMediaState);
+
+            stop.PackingList[2].CodiceCollo = "100200300403";
+            await manager.SendData();
+            var outcome = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(Path.Combine(outDir, "outcomes", "100200300403.json")));
+            Assert.Equal(Path.GetFileName(photo), outcome["nome_foto"]);
+        }
+
+        [Fact]
         public void A_saved_session_is_restored_and_cleaning_it_logs_out()
         {
             var session = new SessionManager();

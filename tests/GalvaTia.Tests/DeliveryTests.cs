@@ -137,7 +137,7 @@ namespace GalvaTia.Tests
         }
 
         [Fact]
-        public void A_non_delivery_reason_stays_on_the_stop_and_goes_out_with_its_parcels()
+        public void A_non_delivery_reason_stays_on_the_stop_over_a_restart_and_goes_out_with_its_parcels()
         {
             Download();
             Open("100200300407");
@@ -147,6 +147,8 @@ namespace GalvaTia.Tests
             Phone.Type("<>", "cancello chiuso");
             Phone.Tap("(check.png)");
             Phone.Send("back");
+            Phone.WaitFor("== HomePage");
+            Phone.Restart();
             Phone.WaitFor("== HomePage");
 
             Open("100200300407");

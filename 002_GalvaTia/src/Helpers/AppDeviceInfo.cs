@@ -124,9 +124,9 @@ namespace GalvaTia.Helpers
         {
             try
             {
-                var request = new HttpRequestMessage(HttpMethod.Post, AppImsServerVersionUrl);
+                using var request = new HttpRequestMessage(HttpMethod.Post, AppImsServerVersionUrl);
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
 
                 var FormContent = new System.Collections.Generic.Dictionary<string, string>();
                 FormContent.Add("token", "YOUR_IMS_TOKEN");
@@ -138,7 +138,7 @@ namespace GalvaTia.Helpers
 
                 request.Content = new FormUrlEncodedContent(FormContent);
 
-                var response = await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using var response = await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
 
                 var code = (int)response.StatusCode;
 

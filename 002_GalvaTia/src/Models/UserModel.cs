@@ -15,7 +15,9 @@ namespace GalvaTia.Models
         public string Email { get; set; }
         public long ExpiresIn { get; set; }
         public string TimeStamp { get; set; }
+        [JsonProperty]
         public string RegistrationDate { get; private set; }
+        [JsonProperty]
         public string RegistrationTime { get; private set; }
 
         /// <summary>

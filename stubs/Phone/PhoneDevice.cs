@@ -21,7 +21,7 @@ namespace GalvaTia.PhoneHost
         /// <summary>The xunit collection name for tests that use a phone: they must not run in parallel.</summary>
         public const string TestCollection = "Phone";
 
-        public const string ManifestPath = "001_GalvaTiaDroid/Properties/AndroidManifest.xml";
+        public const string ManifestPath = "GalvaTia.Droid/Properties/AndroidManifest.xml";
 
         static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(200);
         static readonly TimeSpan UiTimeout = TimeSpan.FromSeconds(30);

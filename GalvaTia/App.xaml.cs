@@ -156,28 +156,28 @@ namespace GalvaTia
             try
             {
                 // A null maker string throws on Equals and ends up in the catch, giving NULL.
-                var m = DeviceInfo.Manufacturer;
-                if (m.Equals(NewlandManufactorer, StringComparison.CurrentCultureIgnoreCase))
+                var manufacturer = DeviceInfo.Manufacturer;
+                if (manufacturer.Equals(NewlandManufactorer, StringComparison.CurrentCultureIgnoreCase))
                     return EN_MANUFACTORER.NEWLAND;
-                if (m.Equals(ZebraManufactorer, StringComparison.CurrentCultureIgnoreCase))
+                if (manufacturer.Equals(ZebraManufactorer, StringComparison.CurrentCultureIgnoreCase))
                     return EN_MANUFACTORER.ZEBRA;
-                if (m.Equals(HoneywellManufactorer, StringComparison.CurrentCultureIgnoreCase))
+                if (manufacturer.Equals(HoneywellManufactorer, StringComparison.CurrentCultureIgnoreCase))
                     return EN_MANUFACTORER.HONEYWELL;
-                if (m.Equals(ArchosManufactorer, StringComparison.CurrentCultureIgnoreCase))
+                if (manufacturer.Equals(ArchosManufactorer, StringComparison.CurrentCultureIgnoreCase))
                     return EN_MANUFACTORER.ARCHOS;
-                if (m.Equals(OpticonManufactorer, StringComparison.CurrentCultureIgnoreCase))
+                if (manufacturer.Equals(OpticonManufactorer, StringComparison.CurrentCultureIgnoreCase))
                     return EN_MANUFACTORER.OPTICON;
-                if (m.Equals(EmdoorManufactorer, StringComparison.CurrentCultureIgnoreCase))
+                if (manufacturer.Equals(EmdoorManufactorer, StringComparison.CurrentCultureIgnoreCase))
                     return EN_MANUFACTORER.EMDOOR;
-                if (m.Equals(M3MobileManufactorer, StringComparison.CurrentCultureIgnoreCase))
+                if (manufacturer.Equals(M3MobileManufactorer, StringComparison.CurrentCultureIgnoreCase))
                     return EN_MANUFACTORER.M3MOBILE;
                 // The loose "ZEBRA" match runs after the exact names, so it only catches Zebra
                 // variants whose maker string differs from ZebraManufactorer. It is placed before
                 // Urovo, but no Urovo string contains "ZEBRA", so the order does not change that
                 // result.
-                if (m.ToUpper().Contains("ZEBRA"))
+                if (manufacturer.ToUpper().Contains("ZEBRA"))
                     return EN_MANUFACTORER.ZEBRA;
-                if (m.Equals(UrovoManufactorer, StringComparison.CurrentCultureIgnoreCase))
+                if (manufacturer.Equals(UrovoManufactorer, StringComparison.CurrentCultureIgnoreCase))
                     return EN_MANUFACTORER.UROVO;
                 return EN_MANUFACTORER.NULL;
             }
@@ -618,7 +618,7 @@ namespace GalvaTia
         /// <summary>
         /// The GPS hardware check comes before the permission check. When GPS is off, the settings
         /// screen opens only if the courier confirms, or always when skipAlert is set, because
-        /// disable then stays true.
+        /// openSettings then stays true.
         /// </summary>
         public static async Task<bool> CheckGps(bool skipAlert = false)
         {
@@ -631,10 +631,10 @@ namespace GalvaTia
                 //search hardware device
                 if (!IsGpsEnabled())
                 {
-                    var disable = true;
+                    var openSettings = true;
                     if (!skipAlert)
-                        disable = await PopUpOkCancelMsg("Attenzione GPS disabilitato! Abilitare?", true);
-                    if (disable)
+                        openSettings = await PopUpOkCancelMsg("Attenzione GPS disabilitato! Abilitare?", true);
+                    if (openSettings)
                         DependencyService.Get<ILocService>().OpenSettings();
                 }
 
@@ -740,7 +740,7 @@ namespace GalvaTia
         }
 
 
-        public static void TrackError(Exception e, string par1, object val1, [CallerMemberName] string callerMethod = null, [CallerFilePath] string filePath = null, [CallerLineNumber] int lineNumber = -1)
+        public static void TrackError(Exception e, string dataKey, object dataValue, [CallerMemberName] string callerMethod = null, [CallerFilePath] string filePath = null, [CallerLineNumber] int lineNumber = -1)
         {
             try
             {
@@ -757,9 +757,9 @@ namespace GalvaTia
                     { "CurrentDeliveryCode", DataManager.Instance.CurrentDeliveryCode }
                 };
 
-                // A null val1 throws here and the report is dropped. par1 must also differ from
+                // A null dataValue throws here and the report is dropped. dataKey must also differ from
                 // the fixed keys.
-                dataErr.Add(par1, val1.ToString());
+                dataErr.Add(dataKey, dataValue.ToString());
 
                 Crashes.TrackError(e, dataErr);
 

@@ -57,7 +57,6 @@ namespace GalvaTia
             {
                 if (cts != null)
                 {
-                    var t1 = cts.Token;
                     if (cts.Token.CanBeCanceled)
                     {
                         this.cts.Cancel();
@@ -77,8 +76,7 @@ namespace GalvaTia
             var str = string.Join("/", toSend.PropertyValues().Select(v => Uri.EscapeDataString(v.ToString())));
             url = this._uri?.ToString() + urlResource + "/" + str;
             enpointTmp = url;
-            var request = new HttpRequestMessage(method, url);
-            this._request = request;
+            this._request = new HttpRequestMessage(method, url);
         }
         public void PrepareDeviceRequest(HttpMethod method, string urlResource, object classToSend, string content)
         {

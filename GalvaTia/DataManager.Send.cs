@@ -105,7 +105,7 @@ namespace GalvaTia
         /// </summary>
         private async Task SendingPackLoop()
         {
-            var dataManager = RemoteDataManager.Instance.SendDataService;
+            var sendDataService = RemoteDataManager.Instance.SendDataService;
 
             try
             {
@@ -116,8 +116,6 @@ namespace GalvaTia
                     {
                         if (dlv.PackingList != null && dlv.PackingList.Count > 0)
                         {
-                            var _totPack2Send = dlv.TotPackToSend;
-                            var _totMedia2Send = dlv.TotMediaToSend;
                             int totPackSent = 0;
 
                             #region Conferma consegna per ogni packing
@@ -148,7 +146,7 @@ namespace GalvaTia
                                         TestoAnomalia = dlv.TestoAnomalia
                                     };
 
-                                    var sendPack = await dataManager.SendPackingCon(p);
+                                    var sendPack = await sendDataService.SendPackingCon(p);
 
                                     if (sendPack.Event == OutcomeEvents.success)
                                     {
@@ -198,7 +196,7 @@ namespace GalvaTia
         /// </summary>
         private async Task SendingMediaLoop()
         {
-            var dataManager = RemoteDataManager.Instance.SendDataService;
+            var sendDataService = RemoteDataManager.Instance.SendDataService;
 
             try
             {
@@ -223,7 +221,7 @@ namespace GalvaTia
                                         {
                                             LogActivity("SND_MEDIA", $"cod.Collo:{ pk.CodiceCollo } file:{ Path.GetFileName(pk.PhotoPath)} bytes:{ bytes.Length}");
 
-                                            var sent = await dataManager.SendMedia(Path.GetFileName(pk.PhotoPath), bytes);
+                                            var sent = await sendDataService.SendMedia(Path.GetFileName(pk.PhotoPath), bytes);
 
                                             if (sent.Event == OutcomeEvents.success)
                                             {

@@ -356,9 +356,9 @@ namespace GalvaTia
         /// </summary>
         public void RefreshTot()
         {
-            int i1 = 0;
-            int i2 = 0;
-            int i3 = 0;
+            int total = 0;
+            int delivered = 0;
+            int notDelivered = 0;
 
             if (DeliveryGroupList != null && DeliveryGroupList.Count > 0)
             {
@@ -368,11 +368,11 @@ namespace GalvaTia
                     {
                         // Every parcel adds to Tot whatever its state, so the totals can leave
                         // parcels counted as still to deliver.
-                        i1 += deliv.PackingList.Count;
+                        total += deliv.PackingList.Count;
                         switch (deliv.STATE)
                         {
                             case EN_DELIVER_STATE.NOTDELIVERED:
-                                i3 += deliv.PackingList.Count;
+                                notDelivered += deliv.PackingList.Count;
                                 break;
                             case EN_DELIVER_STATE.TODELIVER:
                                 foreach (var pkp in deliv.PackingList)
@@ -380,7 +380,7 @@ namespace GalvaTia
                                     switch (pkp.STATE)
                                     {
                                         case EN_PACK_STATE.DELIVERED:
-                                            i2++;
+                                            delivered++;
                                             break;
                                     }
                                 }
@@ -391,10 +391,10 @@ namespace GalvaTia
                                     switch (pkp.STATE)
                                     {
                                         case EN_PACK_STATE.TODELIVER:
-                                            i3++;
+                                            notDelivered++;
                                             break;
                                         case EN_PACK_STATE.DELIVERED:
-                                            i2++;
+                                            delivered++;
                                             break;
                                     }
                                 }
@@ -403,9 +403,9 @@ namespace GalvaTia
                     }
                 }
             }
-            Tot = i1;
-            TotDelivered = i2;
-            TotNotDelivered = i3;
+            Tot = total;
+            TotDelivered = delivered;
+            TotNotDelivered = notDelivered;
         }
 
         //cancella i dati
@@ -585,9 +585,9 @@ namespace GalvaTia
                 {
                     // The saved accuracy setting is read as a string; an unknown value falls back
                     // to ALTA.
-                    var t = StringExtensions.ToEnum<EN_GPS_ACCURACY>(Preferences.Get("SelectedGpsAccuracy", EN_GPS_ACCURACY.ALTA.ToString()), EN_GPS_ACCURACY.ALTA);
+                    var selectedAccuracy = StringExtensions.ToEnum<EN_GPS_ACCURACY>(Preferences.Get("SelectedGpsAccuracy", EN_GPS_ACCURACY.ALTA.ToString()), EN_GPS_ACCURACY.ALTA);
 
-                    var prec = t switch
+                    var prec = selectedAccuracy switch
                     {
                         EN_GPS_ACCURACY.MEDIA => GeolocationAccuracy.Medium,
                         EN_GPS_ACCURACY.ALTA => GeolocationAccuracy.High,
@@ -718,12 +718,12 @@ namespace GalvaTia
                 var DeliveryGroupsStr = Preferences.Get("DeliveryGroupList", null);
                 if (!string.IsNullOrWhiteSpace(DeliveryGroupsStr))
                 {
-                    var DeliveryGroupList = JsonConvert.DeserializeObject<List<DeliveryGroupViewModel>>(DeliveryGroupsStr);
-                    if (DeliveryGroupList != null)
+                    var savedGroupList = JsonConvert.DeserializeObject<List<DeliveryGroupViewModel>>(DeliveryGroupsStr);
+                    if (savedGroupList != null)
                     {
                         var lastGrpKey = Preferences.Get("CurrentDeliveryGroupKey", null);
 
-                        DeliveryGroupList = DeliveryGroupList.Select(g =>
+                        savedGroupList = savedGroupList.Select(g =>
                         {
                             if (!g.DownloadDate.HasValue)
                                 g.DownloadDate = DateTimeExtensions.Today;
@@ -731,7 +731,7 @@ namespace GalvaTia
                             return g;
                         }).ToList();
 
-                        SetDeliveryGroupList(DeliveryGroupList);
+                        SetDeliveryGroupList(savedGroupList);
                         // SetDeliveryGroupList may already have picked a group; a saved key that
                         // still matches a group overrides that choice.
                         if (!string.IsNullOrWhiteSpace(lastGrpKey) && this.DeliveryGroupList != null && this.DeliveryGroupList.Any(g => g.DeliveryGroupKey == lastGrpKey))

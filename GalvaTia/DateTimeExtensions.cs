@@ -69,8 +69,7 @@ public static class DateTimeExtensions
                 ss = int.Parse(date.Substring(12, 2));
             }
 
-            DateTime? res = new DateTime(int.Parse(yyyy), int.Parse(MM), int.Parse(dd), hh, mm, ss);
-            return res;
+            return new DateTime(int.Parse(yyyy), int.Parse(MM), int.Parse(dd), hh, mm, ss);
         }
         catch (Exception e)
         {

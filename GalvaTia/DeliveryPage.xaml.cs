@@ -122,15 +122,15 @@ namespace GalvaTia
             {
                 if (e.BC != null)
                 {
-                    var out1 = await App.ParseBarcode(e.BC.Data, true);
+                    var parsed = await App.ParseBarcode(e.BC.Data, true);
                     // The parsed element must hold at least two parts: index 0 is the route group
                     // key, index 1 the delivery client key.
-                    if (out1.Event == OutcomeEvents.success && out1.Element != null && out1.Element.Length > 1)
+                    if (parsed.Event == OutcomeEvents.success && parsed.Element != null && parsed.Element.Length > 1)
                     {
 
-                        var deliveryGroupKey = out1.Element[0];
+                        var deliveryGroupKey = parsed.Element[0];
 
-                        var deliveryClientKey = out1.Element[1];
+                        var deliveryClientKey = parsed.Element[1];
 
                         var currentGroupKey = this._viewBinder.DeliveryGroup.DeliveryGroupKey;
 
@@ -196,7 +196,7 @@ namespace GalvaTia
                     return;
 
                 // Only PackingViewModel items reach here; other item types return above.
-                await Navigation.PushPopupAsync(new Logic.DeliveryDetailsPartialView(e.SelectedItem as PackingViewModel), animationsEnabled: true);
+                await Navigation.PushPopupAsync(new Logic.DeliveryDetailsPartialView(clickedPack), animate: true);
 
                 return;
             }

@@ -32,7 +32,6 @@ namespace GalvaTia
             {
                 var method = HttpMethod.Get;
                 var url = DeliveryListResource;
-                var authHeaderKey = DocAuthHeaderKey;
                 var postData = new DeliveryListRequest();
                 _client.PrepareDeviceRequest(method, url, postData);
 
@@ -58,8 +57,7 @@ namespace GalvaTia
                             retData.DataDownload = DateTime.Today.ToDateInt();
                             retData.OraDownload = DateTime.Now.ToTimeInt();
                         }
-                        var outcome = new Outcome<DeliveryListResponse, DataException>(retData);
-                        return outcome;
+                        return new Outcome<DeliveryListResponse, DataException>(retData);
                     }
                 }
                 throw new RemoteException(statusCode, response.ReasonPhrase);

@@ -75,7 +75,7 @@ namespace GalvaTia
         public static int? StackFindIndex(this INavigation nav, Page page)
         {
             Type currentPage = page.GetType();
-            int? futurePage = null;
+            int? foundIndex = null;
 
             // The loop runs to the end, so the last match wins. For example, a stack of types A,
             // B, A searched for A returns 2.
@@ -87,10 +87,10 @@ namespace GalvaTia
                     pt = (nav.NavigationStack[i] as NavigationPage).RootPage?.GetType();
                 if (currentPage == typeof(NavigationPage))
                     currentPage = (page as NavigationPage).RootPage?.GetType();
-                if (currentPage == pt) futurePage = i;
+                if (currentPage == pt) foundIndex = i;
             }
 
-            return futurePage;
+            return foundIndex;
         }
 
         /// <summary>

@@ -34,7 +34,6 @@ namespace GalvaTia
             {
                 var method = HttpMethod.Get;
                 var url = loginResource;
-                var authHeaderKey = loginAuthHeaderKey;
 
                var postData =  loginVm?.GenerateLoginRequest();
                 _client.PrepareDeviceRequest(method, url, postData);
@@ -91,7 +90,6 @@ namespace GalvaTia
             {
                 var method = HttpMethod.Get;
                 var url = checkTokenResource;
-                var authHeaderKey = loginAuthHeaderKey;
 
                 var postData = new CheckTokenModelRequest();
 

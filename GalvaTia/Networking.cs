@@ -19,9 +19,8 @@ namespace GalvaTia
             {
                 // Wait blocks, so it runs on a pool thread. A failed connect surfaces as an
                 // AggregateException, which the general catch handles.
-                var result = await Task.Run(() =>
+                return await Task.Run(() =>
                     new Outcome<bool, Exception>(_tcpClient.ConnectAsync(ip, port).Wait(mSecTimeOut)));
-                return result;
 
             }
             catch (RemoteException ex)

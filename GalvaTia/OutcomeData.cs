@@ -15,11 +15,11 @@ namespace GalvaTia
         {
             // An element that is itself an Outcome<T, E> is unwrapped, so the stored element is
             // its inner Element; a null element is stored as it is.
-            Type tel = element?.GetType();
-            if (tel == typeof(Outcome<T, E>))
+            Type elementType = element?.GetType();
+            if (elementType == typeof(Outcome<T, E>))
             { 
-                Outcome<T, E> rawO=element as Outcome<T,E>;
-                if(rawO.Event==OutcomeEvents.success)
+                Outcome<T, E> innerOutcome=element as Outcome<T,E>;
+                if(innerOutcome.Event==OutcomeEvents.success)
                 {
                     if(online)
                         _event = OutcomeDataEvents.onlineSuccess;
@@ -29,9 +29,9 @@ namespace GalvaTia
                 else
                 {
                     _event = OutcomeDataEvents.error;
-                    _error = rawO.Error;
+                    _error = innerOutcome.Error;
                 }
-                _element= rawO.Element;
+                _element= innerOutcome.Element;
             }
             else
             {

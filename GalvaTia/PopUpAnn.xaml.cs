@@ -161,9 +161,9 @@ namespace GalvaTia
                 {
                     // Ticking a box here fires its handler, which also sets Ret.Causale, so the
                     // preset choice is returned if OK is pressed unchanged.
-                    App.EN_DEL_WARCODE command = curWarningCode.ToEnum(App.EN_DEL_WARCODE.NONE);
+                    App.EN_DEL_WARCODE warningCode = curWarningCode.ToEnum(App.EN_DEL_WARCODE.NONE);
 
-                    switch (command)
+                    switch (warningCode)
                     {
                         case App.EN_DEL_WARCODE.TC:
                             ChbClosed.IsChecked = true;

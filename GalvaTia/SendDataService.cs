@@ -5,7 +5,7 @@ namespace GalvaTia
 {
     public class SendDataService
     {
-        private ISendDataService _docService;
+        private ISendDataService _sendService;
 
 
         public SendDataService()
@@ -13,18 +13,18 @@ namespace GalvaTia
 
         }
 
-        public SendDataService(ISendDataService docService)
+        public SendDataService(ISendDataService sendService)
         {
-            this._docService = docService;
+            this._sendService = sendService;
         }
 
         public Task<Outcome<SendPackingConModelResponse, DataException>> SendPackingCon(PackingModel packing)
         {
-            return this._docService.SendPackingCon(packing);
+            return this._sendService.SendPackingCon(packing);
         }
         public Task<Outcome<SendPackingConModelResponse, DataException>> SendMedia(string filename, byte[] bytes)
         {
-            return this._docService.SendMedia(filename, bytes);
+            return this._sendService.SendMedia(filename, bytes);
         }
 
     }

@@ -18,8 +18,8 @@ namespace GalvaTia
         static readonly string SendConPhotoResource = ClientConstants.SendData.Resource.ResourcePathSendConPhoto;
 
         static readonly string SendAuthHeaderKey = ClientConstants.SendData.HeaderKey.Authorization;
-        static readonly int SendSuccessCode = 200;
-        static readonly int SendErrorCode = 500;
+        static readonly int SendSuccessCode = ClientConstants.SendData.Resource.StatusCode.Ok;
+        static readonly int SendErrorCode = ClientConstants.SendData.Resource.StatusCode.Error;
 
 
 
@@ -34,7 +34,6 @@ namespace GalvaTia
             {
                 var method = HttpMethod.Get;
                 var url = SendConConResource;
-                var authHeaderKey = SendAuthHeaderKey;
                 var postData = new SendPackingConModelRequest
                 {
                     CodiceCollo = packing.CodiceCollo,
@@ -66,8 +65,7 @@ namespace GalvaTia
                         JsonSerializerSettings serSettings = new JsonSerializerSettings();
                         serSettings.Culture = new CultureInfo("it-IT");
                         var retData = JsonConvert.DeserializeObject<SendPackingConModelResponse>(body, serSettings);
-                        var outcome = new Outcome<SendPackingConModelResponse, DataException>(retData);
-                        return outcome;
+                        return new Outcome<SendPackingConModelResponse, DataException>(retData);
                     }
                 }
                 throw new RemoteException(statusCode, response.ReasonPhrase);
@@ -84,7 +82,6 @@ namespace GalvaTia
             {
                 var method = HttpMethod.Post;
                 var url = SendConPhotoResource;
-                var authHeaderKey = SendAuthHeaderKey;
                 string bodyMediaEnc = Convert.ToBase64String(bytes);
                 var postData = new SendMediaModelRequest
                 {
@@ -107,8 +104,7 @@ namespace GalvaTia
                         JsonSerializerSettings serSettings = new JsonSerializerSettings();
                         serSettings.Culture = new CultureInfo("it-IT");
                         var retData = JsonConvert.DeserializeObject<SendPackingConModelResponse>(body, serSettings);
-                        var outcome = new Outcome<SendPackingConModelResponse, DataException>(retData);
-                        return outcome;
+                        return new Outcome<SendPackingConModelResponse, DataException>(retData);
                     }
                 }
                 throw new RemoteException(statusCode, response.ReasonPhrase);

@@ -94,8 +94,8 @@ namespace GalvaTia
             this.UserData = userData;
             try
             {
-                string serUserTrained = JsonConvert.SerializeObject(userData);
-                Preferences.Set("UserLastSession", serUserTrained);
+                string serUserData = JsonConvert.SerializeObject(userData);
+                Preferences.Set("UserLastSession", serUserData);
 
                 Users users = null;
                 string temp = Preferences.Get("UsersSessions", null);

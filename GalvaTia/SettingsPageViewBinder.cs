@@ -225,13 +225,12 @@ namespace GalvaTia
         {
             get
             {
-                var ret = new List<EN_GPS_ACCURACY>
+                return new List<EN_GPS_ACCURACY>
                 {
                     EN_GPS_ACCURACY.MEDIA,
                     EN_GPS_ACCURACY.ALTA,
                     EN_GPS_ACCURACY.MIGLIORE,
                 };
-                return ret;
             }
         }
         /// <summary>

@@ -46,7 +46,7 @@ public static class StringExtensions
         for (int i = 0; i < arr.Length; i++)
         {
             // Each element is trimmed before lookup, and a null element throws.
-            ret[i] = arr[i].ToString().Trim().ToEnum(defaultValue);
+            ret[i] = arr[i].Trim().ToEnum(defaultValue);
         }
 
         return ret;
@@ -245,7 +245,7 @@ public static class StringExtensions
     {
         if (colmap == null || !colmap.ContainsKey(colname))
         {
-            return (int?)null;
+            return null;
         }
 
         return colmap[colname];

@@ -72,9 +72,9 @@ namespace GalvaTia.Helpers
                     // Group 1 captures the text inside the first span after the "Current Version"
                     // label. If the page markup changes, no match is found and the result is
                     // empty.
-                    System.Text.RegularExpressions.Group dd = System.Text.RegularExpressions.Regex.Match(await responseMsg.Content.ReadAsStringAsync(), @"<div[^>]*>Current Version</div><span[^>]*><div><span[^>]*>(.*?)<").Groups[1];
-                    if (dd.Success)
-                        version = dd.Value.Trim();
+                    System.Text.RegularExpressions.Group versionGroup = System.Text.RegularExpressions.Regex.Match(await responseMsg.Content.ReadAsStringAsync(), @"<div[^>]*>Current Version</div><span[^>]*><div><span[^>]*>(.*?)<").Groups[1];
+                    if (versionGroup.Success)
+                        version = versionGroup.Value.Trim();
                 }
                 catch (Exception)
                 {

@@ -46,9 +46,7 @@ namespace GalvaTia.Models
             if (packaging == null)
                 return null;
 
-            var packingConLine = packaging.Select(p => p.GetPackagingModel());
-
-            return packingConLine?.ToList();
+            return packaging.Select(p => p.GetPackagingModel()).ToList();
         }
 
         /// <summary>
@@ -60,9 +58,7 @@ namespace GalvaTia.Models
             if (packaging == null)
                 return null;
 
-            var packingConLine = packaging.Select(p => p.GetClientModel());
-
-            return packingConLine?.ToList();
+            return packaging.Select(p => p.GetClientModel()).ToList();
         }
 
         /// <summary>

@@ -46,9 +46,9 @@ namespace GalvaTia.Models
         public EN_DOC_TYPE TipoDocumento { get => string.IsNullOrWhiteSpace(TipoDocumentoFlag) ? EN_DOC_TYPE.E : TipoDocumentoFlag.ToEnum(EN_DOC_TYPE.E); }
 
         /// <summary>
-        /// This is a cast of the same object, not a copy, so changes made through the result change
+        /// This is the same object, not a copy, so changes made through the result change
         /// the parcel.
         /// </summary>
-        public ClientModel GetClientModel() { return this as ClientModel; }
+        public ClientModel GetClientModel() { return this; }
     }
 }

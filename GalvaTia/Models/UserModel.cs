@@ -37,9 +37,9 @@ namespace GalvaTia.Models
         /// </summary>
         public void UpdateDateTime()
         {
-            var n = DateTime.Now;
-            RegistrationDate = n.ToString("yyyyMMdd");
-            RegistrationTime = n.ToString("HHmm");
+            var now = DateTime.Now;
+            RegistrationDate = now.ToString("yyyyMMdd");
+            RegistrationTime = now.ToString("HHmm");
         }
 
         /// <summary>

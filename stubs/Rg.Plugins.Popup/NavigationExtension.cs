@@ -9,14 +9,14 @@ namespace Rg.Plugins.Popup.Extensions
 {
     public static class NavigationExtension
     {
-        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animationsEnabled = true)
+        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true)
         {
-            return PopupNavigation.Instance.PushAsync(page, animationsEnabled);
+            return PopupNavigation.Instance.PushAsync(page, animate);
         }
 
-        public static Task PopPopupAsync(this INavigation sender, bool animationsEnabled = true)
+        public static Task PopPopupAsync(this INavigation sender, bool animate = true)
         {
-            return PopupNavigation.Instance.PopAsync(animationsEnabled);
+            return PopupNavigation.Instance.PopAsync(animate);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace GalvaTia.Droid
         public static string LABEL_TYPE_TAG = "";
         public static string DATA_STRING_TAG = "";
         public static string IntentAction = "barcodescanner.RECVR";
-        public static string IntentCategory = "android.intent.category.DEFAULT";
+        public static string IntentCategory = Intent.CategoryDefault;
         public static string SCAN_STATE = null;
 
         public static event PropertyChangedEventHandler _ScanDataCollected;
@@ -60,7 +60,7 @@ namespace GalvaTia.Droid
                         else
                             labelType = "Unknown";
 
-                        data = scan_label.ToString();
+                        data = scan_label;
                     }
 
                     scanDataReceived?.Invoke(this, new StatusEventArgs(dataIn: data, barcodeTypeIn: labelType));

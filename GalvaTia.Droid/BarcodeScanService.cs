@@ -27,7 +27,7 @@ namespace GalvaTia.Droid
                 { 
                     EN_MANUFACTORER.NEWLAND, new IntentClass()
                     {
-                         INTENT_CATEGORY = "android.intent.category.DEFAULT"
+                         INTENT_CATEGORY = Intent.CategoryDefault
                        , INTENT_REGISTER_SCAN = "nlscan.action.SCANNER_RESULT"
                        , DATA_STRING_TAG1 = "SCAN_BARCODE1"
                        , DATA_STRING_TAG2 = "SCAN_BARCODE2"
@@ -49,7 +49,7 @@ namespace GalvaTia.Droid
                     EN_MANUFACTORER.ZEBRA, new IntentClass()
                     {
                         BASENAME  =  "com.motorolasolutions.emdk.datawedge"
-                       , INTENT_CATEGORY = "android.intent.category.DEFAULT"
+                       , INTENT_CATEGORY = Intent.CategoryDefault
                        , INTENT_REGISTER_SCAN = "barcodescanner.RECVR"
                        , SOURCE_TAG = ".source" //=> This should be taken care of with intent_output_enabled in the ProfileConfiguration
                        , DATA_STRING_TAG1 = ".data_string"
@@ -378,7 +378,7 @@ namespace GalvaTia.Droid
         private void UpdateDWProfile()
         {
             string action = $"{IntentDefs[App.MANUFACTORER].BASENAME}.api.ACTION";
-            string intent = $"{IntentDefs[App.MANUFACTORER].BASENAME}.api.SET_CONFIG";
+            string setConfigExtra = $"{IntentDefs[App.MANUFACTORER].BASENAME}.api.SET_CONFIG";
 
             // Set the new configuration
             Bundle profileConfig = new Bundle();
@@ -427,7 +427,7 @@ namespace GalvaTia.Droid
             appConfig.PutStringArray("ACTIVITY_LIST", new string[] { "*" }); //Associate the profile with third party application activity list
             profileConfig.PutParcelableArray("APP_LIST", new Bundle[] { appConfig });
 
-            SendDataWedgeIntentWithExtra(action, intent, profileConfig);
+            SendDataWedgeIntentWithExtra(action, setConfigExtra, profileConfig);
 
             //Enabling Inent Plugin
             profileConfig.Remove("PLUGIN_CONFIG");
@@ -443,7 +443,7 @@ namespace GalvaTia.Droid
             intentConfig.PutBundle("PARAM_LIST", intentProps);
             profileConfig.PutBundle("PLUGIN_CONFIG", intentConfig);
 
-            SendDataWedgeIntentWithExtra(action, intent, profileConfig);
+            SendDataWedgeIntentWithExtra(action, setConfigExtra, profileConfig);
         }
 
         private void SwitchToDWProfile() {
@@ -455,9 +455,9 @@ namespace GalvaTia.Droid
             _context.SendBroadcast(i);
         }
 
-        private void SendDataWedgeIntentWithExtra(string name, string extra, Bundle cfg) {
+        private void SendDataWedgeIntentWithExtra(string action, string extra, Bundle cfg) {
                 Intent i = new Intent();
-                i.SetAction(name);
+                i.SetAction(action);
                 i.PutExtra(extra, cfg);
                 _context.SendBroadcast(i);
         }

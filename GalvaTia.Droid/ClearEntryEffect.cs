@@ -34,15 +34,15 @@ namespace GalvaTia.Droid
         protected override void OnDetached()
         {
             ((TextView)Control).RemoveTextChangedListener(_textChangedListener);
-            ((AView)Control).FocusChange -= EditText_FocusChange;
+            Control.FocusChange -= EditText_FocusChange;
         }
 
         void ConfigureControl()
         {
             var editText = (AndroidEntry)Control;
             _textChangedListener = new OnTextChangedListener(editText);
-            ((TextView)editText).AddTextChangedListener(_textChangedListener);
-            ((AView)editText).FocusChange += new EventHandler<AView.FocusChangeEventArgs>(EditText_FocusChange);
+            editText.AddTextChangedListener(_textChangedListener);
+            editText.FocusChange += EditText_FocusChange;
         }
 
         void EditText_FocusChange(object sender, AView.FocusChangeEventArgs e)
@@ -55,10 +55,10 @@ namespace GalvaTia.Droid
             }
             else
             {
-                if (((TextView)entry).Text.Length > 0)
+                if (entry.Text.Length > 0)
                 {
                     entry.SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, Resource.Drawable.ic_delete_gray_18dp, 0);
-                    ((AView)entry).SetOnTouchListener(new OnDrawableTouchListener());
+                    entry.SetOnTouchListener(new OnDrawableTouchListener());
                 }
             }
         }
@@ -72,9 +72,9 @@ namespace GalvaTia.Droid
         {
             _editText = editText;
 
-            if (((TextView)editText).Text.Length > 0 && ((AView)editText).HasFocus)
+            if (editText.Text.Length > 0 && editText.HasFocus)
             {
-                ((TextView)editText).SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, Resource.Drawable.ic_delete_gray_18dp, 0);
+                editText.SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, Resource.Drawable.ic_delete_gray_18dp, 0);
             }
         }
 
@@ -92,12 +92,12 @@ namespace GalvaTia.Droid
         {
             if (s.Length() == 0)
             {
-                ((TextView)_editText).SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, 0, 0);
+                _editText.SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, 0, 0);
                 return;
             }
 
-            ((TextView)_editText).SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, Resource.Drawable.ic_delete_gray_18dp, 0);
-            ((AView)_editText).SetOnTouchListener(new OnDrawableTouchListener());
+            _editText.SetCompoundDrawablesRelativeWithIntrinsicBounds(0, 0, Resource.Drawable.ic_delete_gray_18dp, 0);
+            _editText.SetOnTouchListener(new OnDrawableTouchListener());
         }
     }
 
@@ -113,14 +113,7 @@ namespace GalvaTia.Droid
 
                 if (editText.Text.Length > 0 && editText.GetCompoundDrawables()[2] != null)
                 {
-                    int xTouchCoordinates = ((View)editText).Width - editText.GetCompoundDrawables()[2].Bounds.Width();
-                    int right = ((View)editText).Right;
-                    int top = ((View)editText).Top;
-                    int bottom = ((View)editText).Bottom;
-                    float x = ((View)editText).GetX();
-                    float y = ((View)editText).GetY();
-                    float xt = e.GetX();
-                    float yt = e.GetY();
+                    int xTouchCoordinates = editText.Width - editText.GetCompoundDrawables()[2].Bounds.Width();
 
                     if (e.GetX() >= xTouchCoordinates)
                     {

@@ -45,16 +45,16 @@ namespace GalvaTia.Droid
         {
             // GetExternalFilesDir returns null when external storage is unavailable, and this line
             // then throws. Every caller here catches that and returns null or false.
-            string p = Android.App.Application.Context.GetExternalFilesDir("Pictures").AbsolutePath;
+            string mediaRoot = Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures).AbsolutePath;
             // A null, empty or whitespace subFolder gives the root. "Foto" gives
             // ".../Pictures/Foto".
             if (String.IsNullOrWhiteSpace(subFolder))
             {
-                return p;
+                return mediaRoot;
             }
             else
             {
-                return Path.Combine(p, subFolder);
+                return Path.Combine(mediaRoot, subFolder);
             }
         }
 

@@ -70,13 +70,12 @@ namespace GalvaTia.Droid
         /// </summary>
         public System.Threading.Tasks.Task InstallApk(string apkUrl)
         {
-            string packageName = Android.App.Application.Context.PackageName;
             try
             {
                 var context = Android.App.Application.Context;
 
                 File fileApk = new File(apkUrl);
-                if ((int)Build.VERSION.SdkInt >= 24)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
                     Android.Net.Uri fileUri = FileProvider.GetUriForFile(context, context.ApplicationContext.PackageName + ".provider", fileApk);
 
@@ -137,14 +136,13 @@ namespace GalvaTia.Droid
             try
             {
                 string newVer = string.Empty;
-                var url = AppImsServerVersionUrl;
                 var currentVer = VersionTracking.CurrentBuild;
                 if (string.IsNullOrEmpty(currentVer) || !currentVer.IsNumeric())
                 {
                     return null;
                 }
                 var currentV = int.Parse(currentVer);
-                var request = (HttpWebRequest)WebRequest.Create(url);
+                var request = (HttpWebRequest)WebRequest.Create(AppImsServerVersionUrl);
                 request.AutomaticDecompression = DecompressionMethods.GZip;
 
                 using (var response = (HttpWebResponse)request.GetResponse())
@@ -153,8 +151,8 @@ namespace GalvaTia.Droid
                 {
                     newVer = reader.ReadToEnd();
                 }
-                var isNewVer = int.TryParse(newVer, NumberStyles.Number, CultureInfo.CurrentCulture.NumberFormat, out var remoteVersion);
-                if (!isNewVer)
+                var parsed = int.TryParse(newVer, NumberStyles.Number, CultureInfo.CurrentCulture.NumberFormat, out var remoteVersion);
+                if (!parsed)
                 {
                     return null;
                 }

@@ -189,7 +189,6 @@ namespace GalvaTia.Droid
 
         public void HandleLocationChanged(object sender, LocationChangedEventArgs e)
         {
-            Android.Locations.Location location = e.Location;
         }
 
         public void HandleProviderDisabled(object sender, ProviderDisabledEventArgs e)

@@ -39,23 +39,23 @@ namespace GalvaTia.Droid
         }
         public void PlaySuccess2()
         {
-            var sCode = RingtoneManager.GetDefaultUri(RingtoneType.Ringtone);
-            Ringtone notification = RingtoneManager.GetRingtone(Ctx, sCode);
-            notification.Play();
+            var soundUri = RingtoneManager.GetDefaultUri(RingtoneType.Ringtone);
+            Ringtone ringtone = RingtoneManager.GetRingtone(Ctx, soundUri);
+            ringtone.Play();
         }
 
         public void PlayAlarm()
         {
-            var sCode = RingtoneManager.GetDefaultUri(RingtoneType.Alarm);
-            var r = RingtoneManager.GetRingtone(Ctx, sCode);
-            r.Play();
+            var soundUri = RingtoneManager.GetDefaultUri(RingtoneType.Alarm);
+            var ringtone = RingtoneManager.GetRingtone(Ctx, soundUri);
+            ringtone.Play();
         }
 
         public void PlayNotification()
         {
-            var sCode = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
-            var r = RingtoneManager.GetRingtone(Ctx, sCode);
-            r.Play();
+            var soundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
+            var ringtone = RingtoneManager.GetRingtone(Ctx, soundUri);
+            ringtone.Play();
         }
     }
 }

@@ -9,7 +9,7 @@ namespace GalvaTia.Droid
 {
     public static class SMSService
     {
-        static PendingIntent piSentd;
+        static PendingIntent sentIntent;
 
         public static string ACTION_SENT_SMS = "ACTION_SENT_SMS";
         static Context Ctx;
@@ -22,14 +22,13 @@ namespace GalvaTia.Droid
         {
             try
             {
-                var sms = SmsManager.Default;
                 var intent = new Intent(ACTION_SENT_SMS);
                 intent.PutExtra("phone", phoneNumber);
                 // The request code is the number's hash, so one pending intent exists per number
                 // and UpdateCurrent refreshes its extras. A null number throws here and is logged.
-                piSentd = PendingIntent.GetBroadcast(Ctx, phoneNumber.GetHashCode(), intent, PendingIntentFlags.UpdateCurrent);
+                sentIntent = PendingIntent.GetBroadcast(Ctx, phoneNumber.GetHashCode(), intent, PendingIntentFlags.UpdateCurrent);
                 // No delivery intent is passed, so only the sent result is reported.
-                SmsManager.Default.SendTextMessage(phoneNumber, null, txt, piSentd, null);
+                SmsManager.Default.SendTextMessage(phoneNumber, null, txt, sentIntent, null);
             }
             catch (Exception ex)
             {

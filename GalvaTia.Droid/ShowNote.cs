@@ -148,7 +148,7 @@ namespace GalvaTia.Droid
         public void Download(string remoteUri)
         {
 
-            string appUrl = System.IO.Path.Combine(GetExternalFilesDir (Android.OS.Environment.DirectoryDownloads).AbsolutePath, Application.Context.PackageName + ".apk");
+            string apkPath = System.IO.Path.Combine(GetExternalFilesDir (Android.OS.Environment.DirectoryDownloads).AbsolutePath, Application.Context.PackageName + ".apk");
 
             using (var client = new WebClient())
             {
@@ -160,7 +160,7 @@ namespace GalvaTia.Droid
                     client.DownloadFileCompleted += new AsyncCompletedEventHandler(Extract);
                     client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(ProgessChanged);
 
-                    client.DownloadFileAsync(uri, appUrl);
+                    client.DownloadFileAsync(uri, apkPath);
 
                     return;
                 }
@@ -177,12 +177,12 @@ namespace GalvaTia.Droid
         {
 
             System.Console.WriteLine("File has been downloaded.");
-            string appUrl = System.IO.Path.Combine(GetExternalFilesDir (Android.OS.Environment.DirectoryDownloads).AbsolutePath, Application.Context.PackageName + ".apk");
+            string apkPath = System.IO.Path.Combine(GetExternalFilesDir (Android.OS.Environment.DirectoryDownloads).AbsolutePath, Application.Context.PackageName + ".apk");
 
-            if (System.IO.File.Exists(appUrl))
+            if (System.IO.File.Exists(apkPath))
             {
                 System.Console.WriteLine("File found!.");
-                Install(appUrl);
+                Install(apkPath);
             }
         }
 
@@ -302,18 +302,18 @@ namespace GalvaTia.Droid
                             {
                                 if (!isRooted())
                                 {
-                                    Intent testIntent1 = new Intent(Intent.ActionView);
-                                    testIntent1.AddFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.NewTask | ActivityFlags.GrantWriteUriPermission);
+                                    Intent installIntent = new Intent(Intent.ActionView);
+                                    installIntent.AddFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.NewTask | ActivityFlags.GrantWriteUriPermission);
 
                                     string downloadedFilePath = System.IO.Path.Combine(_parent.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath, Application.Context.PackageName);
                                     var file = new Java.IO.File(downloadedFilePath);
 
                                     Android.Net.Uri uri = FileProvider.GetUriForFile(context, "it.obteren.galvatia.fileprovider", file);
 
-                                    testIntent1.SetDataAndType(uri, "application/vnd.android.package-archive");
+                                    installIntent.SetDataAndType(uri, "application/vnd.android.package-archive");
                                    
 
-                                    _parent.StartActivity(testIntent1);
+                                    _parent.StartActivity(installIntent);
 
                                     Toast.MakeText(ApplicationContext, $"{GalvaTia.LangRes.Global_InstallingApp} ...{GalvaTia.LangRes.Global_PleaseWait}.", ToastLength.Short).Show();
                                 }

@@ -37,7 +37,6 @@ namespace GalvaTia.Droid
                 // The flag starts false and flips on every IsSelected notification. The cell is
                 // red after odd notifications and transparent after even ones.
                 _selected = !_selected;
-                var a = sender as ViewCell;
                 if (_selected)
                 {
                     _cellCore.SetBackgroundColor(Android.Graphics.Color.Red);

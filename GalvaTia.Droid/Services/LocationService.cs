@@ -25,7 +25,7 @@ namespace GalvaTia.Droid.Services
 
         public Android.Locations.Location CurrentLocation { get; private set; }
 
-        protected LocationManager LocMgr = (LocationManager)Android.App.Application.Context.GetSystemService("location");
+        protected LocationManager LocMgr = (LocationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.LocationService);
 
         const int SERVICE_RUNNING_NOTIFICATION_ID = 123;
         const string NOTIFICATION_CHANNEL_ID = "it.obteren.galvatia.channel";
@@ -71,11 +71,11 @@ namespace GalvaTia.Droid.Services
                 Notification notification = new NotificationCompat.Builder(this, NOTIFICATION_CHANNEL_ID)
                     .SetContentTitle("GalvaTia")
                     .SetContentText("GPS")
-                    .SetSmallIcon(2131165353)
+                    .SetSmallIcon(Resource.Drawable.ic_delete_gray_18dp)
                     .SetOngoing(true)
                     .Build();
 
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     //create notification channel
                     NotificationManager manager = GetSystemService(NotificationService) as NotificationManager;
@@ -133,7 +133,7 @@ namespace GalvaTia.Droid.Services
         public bool IsGpsAvailable()
         {
             var result = false;
-            if (!LocMgr.IsProviderEnabled("gps"))
+            if (!LocMgr.IsProviderEnabled(LocationManager.GpsProvider))
             {
                 result = false;
             }

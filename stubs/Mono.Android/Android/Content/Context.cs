@@ -11,6 +11,7 @@ namespace Android.Content
         public const string DownloadService = "download";
         public const string NotificationService = "notification";
         public const string InputMethodService = "input_method";
+        public const string LocationService = "location";
 
         public virtual string PackageName => Android.App.Application.PackageNameValue;
         public virtual Context ApplicationContext => Android.App.Application.Context;

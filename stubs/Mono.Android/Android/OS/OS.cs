@@ -21,6 +21,7 @@ namespace Android.OS
     {
         M = 23,
         N = 24,
+        O = 26,
     }
 
     /// <summary>IBinder: what a bound service gives to its clients.</summary>

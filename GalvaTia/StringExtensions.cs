@@ -312,9 +312,7 @@ public static class StringExtensions
 
     public static string CleanSerialized(this string s)
     {
-        // An empty string has no first character and comes back as "{}".
-        char c = s.FirstOrDefault();
-
+        // An empty string comes back as "{}".
         // Only printable ASCII (space to DEL) is kept, then braces are added so the text starts
         // with "{" and ends with "}".
         s = Regex.Replace(s, @"[^\u0020-\u007F]+", "").Trim();
